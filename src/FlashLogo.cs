@@ -4,8 +4,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.IO;
-using Dorvora;
-using KBEngine.Extend;
 using DG.Tweening;
 
 public class FlashLogo : MonoBehaviour {

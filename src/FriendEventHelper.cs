@@ -144,7 +144,7 @@ public class FriendEventHelper
 
         GComponent window = UIPackage.CreateObject(Const.MainPackageName, "window_invite").asCom;
         Tools.SetComponentFullScreen(window);
-        string typeString = fightMode == (byte)FightMode.VS ?
+        string typeString = fightMode == (byte)FightMode.Single ?
              "模式竞赛" : "模式团战";
         FileHelper.GetTexture(roleID + "_1.png", (tex) =>
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using UnityEngine.UI;
 using DG.Tweening;
 using FairyGUI;
 using UnityEngine;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Ex.MVC;
 using FairyGUI;
 using DG.Tweening;
 using System.Collections;
-using DarkTale;
 
 /// <summary>
 /// 游戏主界面和游戏逻辑
@@ -546,7 +544,7 @@ public class GameUIController : MonoBehaviour
                 break;
             case FightMode.Team:
                 {
-                    rank = (Instance as GameUIController4vs4vs4).RefreshPositionAndRank();
+                    rank = (Instance as GameUIController4vs4vs4).RefreshPositionAndRank(true);
                 }
                 break;
         }

@@ -201,7 +201,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     firstScore += t.Score;
                     // The tie-break value sums DieCount * 3 + Hat over the team. For example,
                     // members with (DieCount 2, Hat 1) and (DieCount 0, Hat 4) give 7 + 4 = 11.
-                    firstTeamIDScore += t.DieCount * 3 + t.Hat;
+                    firstTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxFirst == null)
                     {
                         maxFirst = t;
@@ -218,7 +218,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 else if (t.TeamID == 2)
                 {
                     secondScore += t.Score;
-                    secondTeamIDScore += t.DieCount * 3 + t.Hat;
+                    secondTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxSecond == null)
                     {
                         maxSecond = t;
@@ -234,7 +234,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 else if (t.TeamID == 3)
                 {
                     thirdScore += t.Score;
-                    thirdTeamIDScore += t.DieCount * 3 + t.Hat;
+                    thirdTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxThird == null)
                     {
                         maxThird = t;
@@ -250,7 +250,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 else if (t.TeamID == 4)
                 {
                     forthScore += t.Score;
-                    forthTeamIDScore += t.DieCount * 3 + t.Hat;
+                    forthTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxForth == null)
                     {
                         maxForth = t;
@@ -495,7 +495,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     firstScore += t.Score;
                     // This assigns rather than adds, so the team keeps the value of the last
                     // member visited in Player.Players.
-                    firstTeamIDScore = t.DieCount * 3 + t.Hat;
+                    firstTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 2)
                 {
@@ -505,7 +505,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     secondPlayers.Add(t);
                     secondScore += t.Score;
-                    secondTeamIDScore = t.DieCount * 3 + t.Hat;
+                    secondTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 3)
                 {
@@ -515,7 +515,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     thirdPlayers.Add(t);
                     thirdScore += t.Score;
-                    thirdTeamIDScore = t.DieCount * 3 + t.Hat;
+                    thirdTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 4)
                 {
@@ -525,7 +525,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     forthPlayers.Add(t);
                     forthScore += t.Score;
-                    forthTeamIDScore = t.DieCount * 3 + t.Hat;
+                    forthTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
                 }
             }
             if (firstPlayers != null)

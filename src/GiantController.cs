@@ -104,7 +104,7 @@ public class GiantController : MonoBehaviour {
 		Vector3 offset = Direction * distance;
 		bool touchBounce = false;
 		Vector3 targetPos = TransForm.position + offset;
-		targetPos = PlayerController.ClampInArea(targetPos,out touchBounce);
+		targetPos = PlayerController.ClampInArea(targetPos,ref touchBounce);
 		//限定区域
 		TransForm.position = targetPos;
 		if(touchBounce){
@@ -151,7 +151,7 @@ public class GiantController : MonoBehaviour {
 			// Aim half a second ahead at the current speed, e.g. 3.3 gives 1.65 units.
 			Vector3 targetPos = TransForm.position + (Vector3)(Direction * Speed * 0.5f);
 			bool bounce = false;
-			targetPos = PlayerController.ClampInArea(targetPos,out bounce);
+			targetPos = PlayerController.ClampInArea(targetPos,ref bounce);
 
 			// Positions are sent as short hundredths, so coordinates wrap beyond ±327.67. The
 			// angle is sent in 1e-5 radians, e.g. 6.2832 becomes 628320.

@@ -50,12 +50,13 @@ public class MainUIController :MonoBehaviour
         UI.GetChild("btnSound").onClick.Add(OnSoundClick); 
         UI.GetChild("btnHelp").onClick.Add(OnHelp);      
         UI.GetChild("btnFriends").onClick.Add(OnFriend);
+        UI.GetChild("btnCharge").onClick.Add(OnShop);
         if(!PlayerPrefs.HasKey("guide"))
         {
             PlayerPrefs.SetInt("guide", 1);
             OnHelp();
         }
-        
+        ShowRewardUI();
     }
 
     private void OnBuyRole(EventContext context)

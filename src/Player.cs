@@ -182,6 +182,7 @@ public class Player : Entity
     {
         IsFighting = true;
         base.onEnterSpace();
+        Event.fireOut(Event_BeginFight);
     }
 
     public override void onLeaveSpace()

@@ -101,11 +101,11 @@ public class RoleUIController : MonoBehaviour
         }
         else if (roleID <= 192)
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag2 & (1L << (roleID - 129))) != 0;
+            isUsed = ((long)Player.Mine.RoleGetFlag3 & (1L << (roleID - 129))) != 0;
         }
         else
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag2 & (1L << (roleID - 193))) != 0;
+            isUsed = ((long)Player.Mine.RoleGetFlag4 & (1L << (roleID - 193))) != 0;
         }
 
 
