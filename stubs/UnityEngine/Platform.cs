@@ -305,7 +305,7 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            _task = url.StartsWith("file://") ? Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath)) : _client.GetByteArrayAsync(url);
+            _task = Task.Run(() => url.StartsWith("file://") ? File.ReadAllBytes(new Uri(url).LocalPath) : _client.GetByteArrayAsync(url).Result);
         }
 
         public string url { get; private set; }
