@@ -42,6 +42,8 @@ public partial class GameServer
                 }
                 break;
             case SetInfoHead.ReqRewardITaskInfo:
+                // The game clears its task and notice tips without telling; a look clears them here.
+                SetProp(player, "switch", flag & ~FlagBit(FlagPosition.完成任务));
                 Msg(c, 7, JsonConvert.SerializeObject(new TaskReward { Desc = Settings.Task.Desc, Reward = Settings.Task.Reward, Accept = a.Task }));
                 break;
             case SetInfoHead.GetTaskReward:
@@ -52,13 +54,14 @@ public partial class GameServer
                 }
                 break;
             case SetInfoHead.ReqNoticeInfo:
+                SetProp(player, "switch", flag & ~FlagBit(FlagPosition.新公告));
                 Msg(c, 6, Settings.Notice);
                 break;
             case SetInfoHead.ReqRoleList:
                 Msg(c, 11, JsonConvert.SerializeObject(Settings.Game));
                 break;
             case SetInfoHead.PayOrder:
-                Msg(c, 5, Unpaid);
+                PayCheck(c, player, content);
                 break;
         }
     }
@@ -97,11 +100,27 @@ public partial class GameServer
         SetProp(player, "coins", (uint)player.Props["coins"] + (uint)coins);
     }
 
-    // The billing stand-in: no payment is ever made, so no order is paid and no coins are given.
     const string Unpaid = "支付未完成";
 
+    /// <summary>
+    /// The billing stand-in: whether the order of a product is paid. No payment is ever made, so it
+    /// answers unpaid; only a test may set it to paid.
+    /// </summary>
+    public Func<string, bool> Billing = product => false;
+
+    /// <summary>
+    /// ticket is the product's Id. A paid order gives the product's coins and reports the charge
+    /// (message 2); else the order stays unpaid and nothing is given.
+    /// </summary>
     void PayCheck(Client c, ServerEntity player, string ticket)
     {
-        Msg(c, 5, Unpaid);
+        ProductInfo product = Settings.Products.Find(p => p.Id == ticket);
+        if (product == null || !Billing(ticket))
+        {
+            Msg(c, 5, Unpaid);
+            return;
+        }
+        AddCoins(player, product.Coins);
+        Msg(c, 2, product.Id);
     }
 }
