@@ -198,7 +198,9 @@ public class Cache
         {
             if (isFight)
             {
-                // The yes button sends 3 on ReqFightWithFriend, and the no button sends 4.
+                // The yes button sends 3 on ReqFightWithFriend, and the no button sends 4. A
+                // challenge is fought in the competition mode.
+                MainUIController.Instance.FightMode = FightMode.Single;
                 KBEngine.Event.fireIn("ReqFightWithFriend", friend.No, (byte)3);
             }
             else

@@ -152,6 +152,7 @@ public class FriendUIController : MonoBehaviour
                         _askFightDialog = null;
                         Event.fireIn("ReqFightWithFriend", friend.No, (byte)2);
                     }, I18NResource.GetText("cancle"));
+                    MainUIController.Instance.FightMode = FightMode.Single;
                     Event.fireIn("ReqFightWithFriend", friend.No, (byte)1);
                 }
 
