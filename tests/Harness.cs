@@ -41,12 +41,27 @@ public sealed class Game
     public Game(string dataPath = null)
     {
         Reset();
-        DataPath = dataPath ?? Directory.CreateTempSubdirectory("game").FullName;
+        DataPath = dataPath ?? NewDataPath();
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
         GameObject stage = new GameObject("Stage Camera");
         stage.AddComponent<AudioSource>();
         stage.AddComponent<FlashLogo>();
         new GameObject("Camera").AddComponent<Camera>();
+    }
+
+    static readonly List<string> _dataPaths = new List<string>();
+
+    /// <summary>
+    /// A new data folder, removed when the test run ends.
+    /// </summary>
+    static string NewDataPath()
+    {
+        if (_dataPaths.Count == 0)
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => _dataPaths.ForEach(path => Directory.Delete(path, true));
+        }
+        _dataPaths.Add(Directory.CreateTempSubdirectory("game").FullName);
+        return _dataPaths[_dataPaths.Count - 1];
     }
 
     /// <summary>
