@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 public partial class GameServer
 {
@@ -11,12 +10,6 @@ public partial class GameServer
     readonly Dictionary<ulong, HashSet<ulong>> _friendRequests = new Dictionary<ulong, HashSet<ulong>>();
     // The challenges not answered yet: (challenger, challenged).
     readonly HashSet<Tuple<ulong, ulong>> _challenges = new HashSet<Tuple<ulong, ulong>>();
-
-    /// <summary>
-    /// The match code may say whether the client is in a match; a friend in one is not offered for
-    /// a team.
-    /// </summary>
-    partial void IsFighting(Client c, ref bool fighting);
 
     static HashSet<ulong> SetOf(Dictionary<ulong, HashSet<ulong>> sets, ulong no)
     {
@@ -81,14 +74,10 @@ public partial class GameServer
         if (reqType == 2)
         {
             var online = new List<object>();
-            foreach (Client f in SetOf(_friends, me).Select(ClientByNo).Where(f => f != null))
+            // A friend in a match is not offered for a team.
+            foreach (Client f in SetOf(_friends, me).Select(ClientByNo).Where(f => f != null && MatchOf(f) == null))
             {
-                bool fighting = false;
-                IsFighting(f, ref fighting);
-                if (!fighting)
-                {
-                    online.Add(new Dictionary<string, object> { { "id", f.Player.Id }, { "name", f.Player.Props["name"] }, { "roleID", f.Player.Props["roleID"] } });
-                }
+                online.Add(new Dictionary<string, object> { { "id", f.Player.Id }, { "name", f.Player.Props["name"] }, { "roleID", f.Player.Props["roleID"] } });
             }
             Call(c, c.Player, "OnMatchFriends", online);
             return;
@@ -184,15 +173,7 @@ public partial class GameServer
             case 3:
                 if (_challenges.Remove(Tuple.Create(no, me)) && oc != null)
                 {
-                    // StartMatch is the match code's (ServerMatch.cs); it is looked up by name
-                    // until that file is in the build: then call it directly.
-                    MethodInfo start = GetType().GetMethod("StartMatch");
-                    if (start == null)
-                    {
-                        Console.WriteLine("no match code: StartMatch is missing");
-                        return;
-                    }
-                    start.Invoke(this, new object[] { new List<Client> { oc, c }, FightMode.Single });
+                    StartMatch(new List<Client> { oc, c }, FightMode.Single);
                 }
                 break;
             case 4:
