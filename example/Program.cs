@@ -39,6 +39,7 @@ static class Program
         for (long frame = 1; !Engine.QuitRequested; frame++)
         {
             Engine.Step(FrameTime);
+            Physics.Step();
             string command;
             if (Time.time >= resume)
             {

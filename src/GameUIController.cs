@@ -504,6 +504,7 @@ public class GameUIController : MonoBehaviour
     {
         Player.Players.Clear();
         PlayerController.DestroyPlayers();
+        JoyStickController.Instance.Enabled = false;
         if (overWindow != null)
         {
             overWindow.Dispose();

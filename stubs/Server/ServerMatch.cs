@@ -104,6 +104,13 @@ public partial class GameServer
             return;
         }
         var m = new Match { Mode = mode, Humans = humans.ToList() };
+        foreach (Client h in humans.Where(_teams.ContainsKey))
+        {
+            // The clients close their team windows as the match starts: the team ends, and its
+            // invites with it.
+            _teams[h].Clear();
+            _teams.Remove(h);
+        }
         ServerEntity starter = humans[0].Player;
         for (int t = 0; t < (mode == FightMode.Single ? 1 : Teams); t++)
         {
