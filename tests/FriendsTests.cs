@@ -5,13 +5,6 @@ using Xunit;
 
 public class FriendsTests
 {
-    static Game Main()
-    {
-        Game game = Game.Guest();
-        game.CloseStartWindows();
-        return game;
-    }
-
     static void OpenFriends(Game game)
     {
         game.Click("btnFriends");
@@ -56,7 +49,7 @@ public class FriendsTests
     [Fact]
     public void AddByNumberRefusesABadNumberAndTheAcceptedFriendIsListed()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = NewBot())
         {
             OpenFriends(game);
@@ -83,7 +76,7 @@ public class FriendsTests
     [Fact]
     public void ARequestBubbleAcceptsAndAnotherRejects()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot friend = Befriend(game))
         using (Bot stranger = NewBot())
         {
@@ -105,7 +98,7 @@ public class FriendsTests
     [Fact]
     public void ChatIsSentMaskedAndAChatBubbleOpensTheChatWindow()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = Befriend(game))
         {
             OpenFriends(game);
@@ -131,7 +124,7 @@ public class FriendsTests
     [Fact]
     public void RemoveModeAndItsConfirmRemoveTheFriend()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = Befriend(game))
         {
             OpenFriends(game);
@@ -152,7 +145,7 @@ public class FriendsTests
     [Fact]
     public void AChallengeWaitsAndIsRefusedCancelledOrAccepted()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = Befriend(game))
         {
             OpenFriends(game);
@@ -183,7 +176,7 @@ public class FriendsTests
     [Fact]
     public void AChallengeBubbleRefusesOrAcceptsAMatch()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = Befriend(game))
         {
             bot.Call("ReqFightWithFriend", Player.Mine.No, (byte)1);
@@ -209,7 +202,7 @@ public class FriendsTests
     [Fact]
     public void BubblesComeOneAtATimeAndARepeatedInviteIsDropped()
     {
-        Game game = Main();
+        Game game = Game.Home();
         using (Bot bot = Befriend(game))
         {
             foreach (string line in new[] { "msg {0} 1 7:amy", "msg {0} 1 7:amy", "msg {0} 1 8:ben" })
@@ -236,7 +229,7 @@ public class FriendsTests
     [Fact]
     public void TheListShowsInvitesThenOnlineThenOfflineFriends()
     {
-        Game game = Main();
+        Game game = Game.Home();
         string offline;
         ulong offlineNo;
         using (Bot bot = Befriend(game))

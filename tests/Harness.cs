@@ -140,6 +140,25 @@ public sealed class Game
         return Commands.Find(path).text;
     }
 
+    /// <summary>
+    /// What the action prints on the console (the stand-ins' lines such as [OpenURL]).
+    /// </summary>
+    public static string Output(Action action)
+    {
+        TextWriter old = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(old);
+        }
+        return output.ToString();
+    }
+
     public string Screen
     {
         get { return Commands.Dump(); }
@@ -153,6 +172,16 @@ public sealed class Game
         Game game = new Game();
         game.Click("btnSkip");
         game.RunUntilMain();
+        return game;
+    }
+
+    /// <summary>
+    /// A first start up to the main screen, with the windows that a first start opens closed.
+    /// </summary>
+    public static Game Home()
+    {
+        Game game = Guest();
+        game.CloseStartWindows();
         return game;
     }
 

@@ -9,22 +9,6 @@ using BlendFactor = UnityEngine.Rendering.BlendMode;
 
 public class HelperTests
 {
-    internal static string Output(Action action)
-    {
-        TextWriter old = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(old);
-        }
-        return output.ToString();
-    }
-
     // A game at its login screen: the UI package is loaded and a screen is shown.
     static Game LoginScreen()
     {
@@ -51,7 +35,7 @@ public class HelperTests
 
         bool closed = false;
         Dialog.ShowNotice("see [url=http://example.com/a]here[/url]", () => closed = true);
-        Assert.Contains("[OpenURL] http://example.com/a", Output(() => game.Click("notice/n3")));
+        Assert.Contains("[OpenURL] http://example.com/a", Game.Output(() => game.Click("notice/n3")));
         game.Click("notice/button_confirm");
         Assert.True(closed);
         Assert.Null(Commands.Find("notice"));
@@ -113,7 +97,7 @@ public class HelperTests
     [Fact]
     public void ScoreIsNotReportedWithoutASignedInUser()
     {
-        Assert.DoesNotContain("[Social] score", Output(() => Tools.SendScore(10, "board")));
+        Assert.DoesNotContain("[Social] score", Game.Output(() => Tools.SendScore(10, "board")));
     }
 
     [Fact]
@@ -140,8 +124,7 @@ public class HelperTests
     [Fact]
     public void SettingTogglesSoundAndMusicAndShowsTheRules()
     {
-        Game game = Game.Guest();
-        game.CloseStartWindows();
+        Game game = Game.Home();
         MainUIController.Instance.OnSetting();
         Assert.Equal("音效 开", game.Text("设置窗口/sound"));
         Assert.Equal("音乐 开", game.Text("设置窗口/music"));

@@ -16,10 +16,9 @@ public class MainScreenTests
     /// <summary>
     /// A first start up to the main screen, its start windows closed and the daily coins taken.
     /// </summary>
-    static Game Main()
+    static Game HomeWithDailyCoins()
     {
-        Game game = Game.Guest();
-        game.CloseStartWindows();
+        Game game = Game.Home();
         game.RunUntil(() => Player.Mine.Coins == Settings.StartCoins + Settings.DailyCoins, 5, "the daily coins");
         return game;
     }
@@ -48,7 +47,7 @@ public class MainScreenTests
     [Fact]
     public void RenameShowsTheNewNameAlsoAfterARestart()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnSet");
         game.Type("set/name", "Neo");
         game.Click("set/btnChange");
@@ -61,7 +60,7 @@ public class MainScreenTests
     [Fact]
     public void AnEmptyNameIsRefused()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         string name = Player.Mine.Name;
         game.Click("btnSet");
         game.Type("set/name", "");
@@ -74,7 +73,7 @@ public class MainScreenTests
     [Fact]
     public void LeaveClearsThePrefsAndBringsBackTheLogin()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnSet");
         game.Click("set/btnLeave");
         game.RunUntilShown("btnSkip");
@@ -85,7 +84,7 @@ public class MainScreenTests
     [Fact]
     public void NoticeShowsTheServersTextAndItsTipStaysSeen()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         Assert.NotNull(Commands.Find("btnNotice/new"));
         game.Click("btnNotice");
         Assert.Equal(Settings.Notice, game.Text("Notice/text"));
@@ -99,7 +98,7 @@ public class MainScreenTests
     [Fact]
     public void TaskRewardRaisesTheCoinsOnce()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnTask");
         Assert.Equal(Settings.Task.Desc, game.Text("window_task/rate"));
         Assert.Equal(Settings.Task.Reward.ToString(), game.Text("window_task/award"));
@@ -141,7 +140,7 @@ public class MainScreenTests
     [Fact]
     public void SoundToggleIsKeptAfterARestart()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnSound");
         Assert.Equal("off", Page("GameStartPanel/btnSound"));
         Assert.True(SoundManager.AudioSource.mute);
@@ -156,7 +155,7 @@ public class MainScreenTests
     [Fact]
     public void ShareButtonsReachWeChatAndFlashTheFailure()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         foreach (string button in new[] { "btnFriend", "btnArea" })
         {
             game.Click("btnShare");
@@ -171,7 +170,7 @@ public class MainScreenTests
     [Fact]
     public void RoleBuyOwnsTheRoleAndUseChangesTheRoleAndHead()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnShop");
         game.RunUntilShown("Role/roleList/5");
         Assert.Equal(Settings.Game.RoleConfigs.Select(r => r.Name), Enumerable.Range(0, 6).Select(i => game.Text("Role/roleList/" + i + "/name")));
@@ -192,7 +191,7 @@ public class MainScreenTests
     [Fact]
     public void RoleTooDearIsRefusedAndShareAndWordsShow()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnShop");
         game.Click("Role/roleList/4/btnPrice");
         Assert.Equal("金币不足", game.Text("window_key_0/title"));
@@ -213,7 +212,7 @@ public class MainScreenTests
         roles.AddRange(ids.Select(id => new server::RoleConfig { Id = id, Name = "r" + id, Price = 9999, GetType1 = 1 }));
         try
         {
-            Game game = Main();
+            Game game = HomeWithDailyCoins();
             SetServerProp("roleGetFlag1", 1UL | 1UL << 63);
             SetServerProp("roleGetFlag2", 1UL);
             SetServerProp("roleGetFlag3", 1UL);
@@ -232,7 +231,7 @@ public class MainScreenTests
     [Fact]
     public void ChargeShopListsTheProductsAndPayingEndsUnpaid()
     {
-        Game game = Main();
+        Game game = HomeWithDailyCoins();
         game.Click("btnCharge");
         Assert.Equal("60", game.Text("商店窗口/btnGoods1/txtCoin"));
         Assert.Equal("￥30", game.Text("商店窗口/btnGoods2/txtPrice"));
@@ -251,7 +250,7 @@ public class MainScreenTests
         Game.Server.Billing = product => true;
         try
         {
-            Game game = Main();
+            Game game = HomeWithDailyCoins();
             game.Click("btnCharge");
             game.Click("商店窗口/btnGoods1");
             string coins = (Settings.StartCoins + Settings.DailyCoins + Settings.Products[0].Coins).ToString();

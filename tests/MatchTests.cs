@@ -31,8 +31,7 @@ public class MatchTests : IDisposable
 
     static Game Home()
     {
-        Game game = Game.Guest();
-        game.CloseStartWindows();
+        Game game = Game.Home();
         return game;
     }
 

@@ -18,8 +18,7 @@ public class ServerMessageTests
 
     static Game MainScreen()
     {
-        Game game = Game.Guest();
-        game.CloseStartWindows();
+        Game game = Game.Home();
         return game;
     }
 
@@ -53,7 +52,7 @@ public class ServerMessageTests
         Msg(game, 8, "x");
         Assert.Equal("没有匹配到对手", game.Text("window_key_1/title"));
         game.Click("window_key_1/button_confirm");
-        Assert.Contains("[WeChat] pay pp9: refused", HelperTests.Output(() => Msg(game, 9, "{\"prepayid\":\"pp9\"}")));
+        Assert.Contains("[WeChat] pay pp9: refused", Game.Output(() => Msg(game, 9, "{\"prepayid\":\"pp9\"}")));
         List<object> got = new List<object>();
         Cache.Instance.CallBack = got.Add;
         Msg(game, 10, "a");

@@ -7,22 +7,6 @@ using Xunit;
 
 public class StartTests
 {
-    static string Output(Action action)
-    {
-        TextWriter old = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(old);
-        }
-        return output.ToString();
-    }
-
     [Fact]
     public void SkipMakesAGuestAndTheMainScreenShowsIt()
     {
@@ -39,7 +23,7 @@ public class StartTests
     public void WeChatLoginFailsAndSkipStillWorks()
     {
         Game game = new Game();
-        Assert.Contains("[WeChat] login refused", Output(() => game.Click("newplayer/button_wechat")));
+        Assert.Contains("[WeChat] login refused", Game.Output(() => game.Click("newplayer/button_wechat")));
         game.Run(1);
         Assert.Null(Player.Mine);
         game.Click("newplayer/btnSkip");
@@ -94,7 +78,7 @@ public class StartTests
             Game first = Game.Guest();
             // The download runs on a pool thread, which a busy test host may start late.
             first.RunUntilShown("AD/icon", 60);
-            Assert.Contains("[OpenURL] " + Game.Server.Settings.AdUrl, Output(() => first.Click("AD/icon")));
+            Assert.Contains("[OpenURL] " + Game.Server.Settings.AdUrl, Game.Output(() => first.Click("AD/icon")));
             List<string> counts = new List<string>();
             first.RunUntil(() =>
             {
@@ -110,7 +94,7 @@ public class StartTests
             // A second start shows the cached image; its button closes it at once, and opens nothing.
             Game game = new Game(first.DataPath);
             game.RunUntilMain();
-            Assert.DoesNotContain("[OpenURL]", Output(() => game.Click("AD/btn")));
+            Assert.DoesNotContain("[OpenURL]", Game.Output(() => game.Click("AD/btn")));
             Assert.Null(Commands.Find("AD"));
 
             // Another AdImg replaces the cached image.
@@ -134,7 +118,7 @@ public class StartTests
         {
             Game game = Game.Guest();
             Assert.Equal("发现新的版本，点击确定前往下载", game.Text("window_key_1/title"));
-            string output = Output(() => game.Click("window_key_1/button_confirm"));
+            string output = Game.Output(() => game.Click("window_key_1/button_confirm"));
             Assert.Contains("[OpenURL] " + Game.Server.Settings.NewVerAddr, output);
             Assert.True(Engine.QuitRequested);
         }
