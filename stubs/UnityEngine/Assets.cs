@@ -119,17 +119,9 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public bool mute;
-        public float volume = 1;
-        public bool isPlaying { get; private set; }
 
         public void Play()
         {
-            isPlaying = clip != null;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
         }
 
         public void PlayOneShot(AudioClip clip)
@@ -156,13 +148,6 @@ namespace UnityEngine
         public void SetBool(int id, bool value)
         {
             _bools[id] = value;
-        }
-
-        public bool GetBool(int id)
-        {
-            bool value;
-            _bools.TryGetValue(id, out value);
-            return value;
         }
     }
 

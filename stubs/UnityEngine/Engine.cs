@@ -27,7 +27,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             Input.BeginFrame();
             _behaviours.RemoveAll(b => b.destroyed);
             MonoBehaviour[] frame = _behaviours.ToArray();

@@ -96,9 +96,7 @@ namespace UnityEngine
         public static Color white { get { return new Color(1, 1, 1); } }
         public static Color black { get { return new Color(0, 0, 0); } }
         public static Color red { get { return new Color(1, 0, 0); } }
-        public static Color green { get { return new Color(0, 1, 0); } }
         public static Color blue { get { return new Color(0, 0, 1); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
         public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
         public static bool operator !=(Color x, Color y) { return !(x == y); }
         public override bool Equals(object o) { return o is Color c && this == c; }
@@ -134,7 +132,6 @@ namespace UnityEngine
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Min(float a, float b) { return Math.Min(a, b); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0, 1); }
     }

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
 
         public static float realtimeSinceStartup
         {
@@ -216,7 +215,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Console.Error.WriteLine(message); }
         public static void LogWarning(object message) { Console.Error.WriteLine("[warning] " + message); }
         public static void LogError(object message) { Console.Error.WriteLine("[error] " + message); }
         public static void LogException(Exception e) { Console.Error.WriteLine("[exception] " + e); }
