@@ -29,12 +29,6 @@ public class MatchTests : IDisposable
         return KBEngineApp.app.entities[id].renderObj as PlayerController;
     }
 
-    static Game Home()
-    {
-        Game game = Game.Home();
-        return game;
-    }
-
     // Friends, then the bot invited into the team window that the button opens. The window's
     // list of online friends, which an earlier test's window may have kept, expires first (10 s).
     static void Team(Game game, Bot bot, string button)
@@ -105,7 +99,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void TeamWindowInvitesAChosenOnlineFriendWhoFillsASlot()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Team(game, bot, "btnSingle");
         game.Click("team/btnClose");
@@ -116,7 +110,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void AnInviteOpensTheInviteWindowAndAcceptingJoinsTheTeamUntilTheHostLeaves()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         bot.Call("ReqInviteTeam", (byte)FightMode.Team, Player.Mine.id);
         Assert.Equal(NameOf(bot), game.Text("window_invite/name"));
@@ -131,7 +125,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void StartShowsTheMatchScreenThenTheGameWithAllEntities()
     {
-        Game game = Home();
+        Game game = Game.Home();
         game.Click("btnSingle");
         Assert.Null(Commands.Click("team/btnStart"));
         Assert.NotNull(Commands.Find("team/math"));
@@ -147,7 +141,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void ATeamMatchShowsTheTeamBarsAndTheTeamTogether()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Team(game, bot, "btnTeam");
         game.Click("team/btnStart");
@@ -161,7 +155,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void StickMovesAttackSwingsTeleportDarkensItsMaskAndDThrowsAtFullEnergy()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, Player.Mine.No, bot.No);
         float x = Me.TransForm.position.x;
@@ -208,7 +202,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void AHitGivesTheVictimAHatAndTheAttackerFoodAndTheThirdHatResets()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, Player.Mine.No, bot.No);
         Swing(game, bot.PlayerId);
@@ -237,7 +231,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void HitsCountOnlyInASwingOnOthersOutOfTheirInvincibility()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, Player.Mine.No, bot.No);
         WeaponTrigger weapon = Me._weaponRigidbody.GetComponent<WeaponTrigger>();
@@ -254,7 +248,7 @@ public class MatchTests : IDisposable
     public void TheHudRefreshesTheRanksTimeAndMinimapFlags()
     {
         Settings.MatchSeconds = 100;
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, Player.Mine.No, bot.No);
         string time = game.Text("gameUI/timeLeft_txt");
@@ -276,7 +270,7 @@ public class MatchTests : IDisposable
     public void TeamBarsFillTowardTheWinScoreWhichEndsTheMatch()
     {
         Settings.TeamWinScore = 20;
-        Game game = Home();
+        Game game = Game.Home();
         Start(game, FightMode.Team, Player.Mine.No);
         Player[] enemies = Player.Players.Where(p => p.TeamID != Player.Mine.TeamID).ToArray();
         Swing(game, enemies[0].id);
@@ -295,7 +289,7 @@ public class MatchTests : IDisposable
     public void TheEndShowsRankKingAndRanksWhereAddingAFriendAsksAndReturnGoesHome()
     {
         Settings.MatchSeconds = 3;
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, Player.Mine.No, bot.No);
         bot.Call("ReqFightCmd", (byte)FightCmd.HitSomeOne, Player.Mine.id, 0);
@@ -326,12 +320,12 @@ public class MatchTests : IDisposable
     [Fact]
     public void ThisClientSteersTheAIKidsAndGiantsOfItsMatchOnly()
     {
-        Game game = Home();
+        Game game = Game.Home();
         using Bot bot = new Bot();
         Start(game, FightMode.Single, bot.No, Player.Mine.No);
         game.Run(2);
         Assert.All(KBEngineApp.app.entities.Values.OfType<Kid>(), k => Assert.Equal(0, k.TargetID));
-        game = Home();
+        game = Game.Home();
         Start(game, FightMode.Single, Player.Mine.No);
         Dictionary<GameObject, Vector3> start = PlayerController.GiantGos.Where(g => g).ToDictionary(g => g, g => g.transform.position);
         game.Run(2);
