@@ -493,9 +493,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     firstPlayers.Add(t);
                     firstScore += t.Score;
-                    // This assigns rather than adds, so the team keeps the value of the last
-                    // member visited in Player.Players.
-                    firstTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
+                    firstTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 2)
                 {
@@ -505,7 +503,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     secondPlayers.Add(t);
                     secondScore += t.Score;
-                    secondTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
+                    secondTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 3)
                 {
@@ -515,7 +513,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     thirdPlayers.Add(t);
                     thirdScore += t.Score;
-                    thirdTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
+                    thirdTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 4)
                 {
@@ -525,7 +523,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     forthPlayers.Add(t);
                     forthScore += t.Score;
-                    forthTeamIDScore = (uint)(t.DieCount * 3 + t.Hat);
+                    forthTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
                 }
             }
             if (firstPlayers != null)

@@ -272,7 +272,9 @@ public class MatchTests : IDisposable
         Settings.TeamWinScore = 20;
         Game game = Game.Home();
         Start(game, FightMode.Team, Player.Mine.No);
-        Player[] enemies = Player.Players.Where(p => p.TeamID != Player.Mine.TeamID).ToArray();
+        // Two hats on team 2's first two members: the other teams tie with it on Score, and
+        // team 2's hats (summed, not its last member's) put it last.
+        Player[] enemies = Player.Players.Where(p => p.TeamID == 2).ToArray();
         Swing(game, enemies[0].id);
         game.RunUntil(() => ((GProgressBar)Commands.Find("gameUI/lengthRed")).value == 10);
         Assert.Equal(20, ((GProgressBar)Commands.Find("gameUI/lengthRed")).max);
@@ -283,6 +285,8 @@ public class MatchTests : IDisposable
         game.Run(0.6f);
         game.Click("GameGreenking");
         game.RunUntilShown("GameOverPanel444/rankList/15");
+        Assert.Equal(3, Player.Players.Single(p => p.Name == game.Text("GameOverPanel444/rankList/5/name")).TeamID);
+        Assert.Equal(enemies[2].Name, game.Text("GameOverPanel444/rankList/13/name"));
     }
 
     [Fact]
