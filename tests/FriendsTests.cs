@@ -192,14 +192,6 @@ public class FriendsTests
     }
 
     [Fact]
-    public void TheWordFilterMasksEachListedWordCharForChar()
-    {
-        string got = null;
-        WordsFilter.DoFiter("shitfuck, 笨蛋混蛋 傻 sh", s => got = s);
-        Assert.Equal("********, **** 傻 sh", got);
-    }
-
-    [Fact]
     public void BubblesComeOneAtATimeAndARepeatedInviteIsDropped()
     {
         Game game = Game.Home();

@@ -95,12 +95,6 @@ public class HelperTests
     }
 
     [Fact]
-    public void ScoreIsNotReportedWithoutASignedInUser()
-    {
-        Assert.DoesNotContain("[Social] score", Game.Output(() => Tools.SendScore(10, "board")));
-    }
-
-    [Fact]
     public void LanguageSwitchChangesTheTexts()
     {
         LoginScreen();

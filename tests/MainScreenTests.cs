@@ -208,14 +208,14 @@ public class MainScreenTests
     public void OwnedRolesAreReadFromTheirFlagWord()
     {
         List<server::RoleConfig> roles = Settings.Game.RoleConfigs;
-        int[] ids = { 64, 65, 128, 129, 193, 200 };
+        int[] ids = { 64, 65, 128, 130, 193, 200 };
         roles.AddRange(ids.Select(id => new server::RoleConfig { Id = id, Name = "r" + id, Price = 9999, GetType1 = 1 }));
         try
         {
             Game game = HomeWithDailyCoins();
             SetServerProp("roleGetFlag1", 1UL | 1UL << 63);
             SetServerProp("roleGetFlag2", 1UL);
-            SetServerProp("roleGetFlag3", 1UL);
+            SetServerProp("roleGetFlag3", 1UL << 1);
             SetServerProp("roleGetFlag4", 1UL << 7);
             game.Run(0.2f);
             game.Click("btnShop");
