@@ -41,11 +41,6 @@ namespace DG.Tweening
             {
                 return;
             }
-            if (complete)
-            {
-                elapsed = duration;
-                Step(0);
-            }
             killed = true;
         }
 

@@ -12,7 +12,7 @@ public partial class GameServer
 {
     const int SinglePlayers = 6, TeamPlayers = 3, Teams = 4, Kids = 4, Giants = 2;
     const int HitScore = 10, KidScore = 3, GiantScore = 5, ResetBonus = 20, StreakBonus = 30, Streak = 6;
-    const int HitFood = 3, KidFood = 2, GiantFood = 5, MaxEnergy = 15;
+    const int HitFood = 3, KidFood = 2, GiantFood = 5;
     // Seconds: a hit player's invincibility (PlayerController.BeHit), a reset's (Death), a hit kid's
     // absence (RemoveKid), a hit giant's run.
     const double HitSafe = 2, ResetSafe = 3.5, KidAway = 6, GiantAway = 1.5;
@@ -233,10 +233,6 @@ public partial class GameServer
                 m.Fighters[actor.Id].Brick = true;
                 SetProp(actor, "energy", (byte)0);
                 Cmd(actor, FightCmd.ThrowBrick, 0, 0);
-                break;
-            case FightCmd.EatFood:
-                SetProp(actor, "energy", (byte)Math.Min((byte)actor.Props["energy"] + 1, MaxEnergy));
-                Cmd(actor, FightCmd.EatFood, p1, p2);
                 break;
             case FightCmd.HitBrick:
             case FightCmd.BeHitByBrick:

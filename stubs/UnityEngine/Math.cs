@@ -14,7 +14,6 @@ namespace UnityEngine
         }
 
         public static Vector2 zero { get { return new Vector2(0, 0); } }
-        public static Vector2 one { get { return new Vector2(1, 1); } }
         public float sqrMagnitude { get { return x * x + y * y; } }
         public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
 
