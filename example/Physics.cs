@@ -1,14 +1,19 @@
 // The host's stand-in for the physics engine's trigger contacts, checked once a frame: a swinging
 // weapon that reaches another player, a kid or a giant reports it once a swing to the weapon's
-// trigger, and a body that touches food reports it to the body's trigger.
+// trigger; a body that touches food, and a flying brick or a kid that reaches a body, report it to
+// the body's trigger, the brick and the kid once as they come in.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using KBEngine;
 using UnityEngine;
 
 static class Physics
 {
     static readonly Dictionary<PlayerController, HashSet<GameObject>> _swings = new Dictionary<PlayerController, HashSet<GameObject>>();
+    static HashSet<(PlayerController, GameObject)> _contacts = new HashSet<(PlayerController, GameObject)>();
+    // The flying bricks that PlayerController keeps to itself; the engine sees every collider.
+    static readonly List<GameObject> _bricks = (List<GameObject>)typeof(PlayerController).GetField("_brickGos", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
     public static void Step()
     {
@@ -19,6 +24,7 @@ static class Physics
         List<PlayerController> players = KBEngineApp.app.entities.Values.Select(e => e.renderObj as PlayerController).Where(c => c != null && c.TransForm).ToList();
         List<GameObject> bodies = players.Select(c => c._bodyRigidBody.gameObject)
             .Concat(PlayerController.KidGos).Concat(PlayerController.GiantGos).Where(go => go && go.activeInHierarchy).ToList();
+        HashSet<(PlayerController, GameObject)> contacts = new HashSet<(PlayerController, GameObject)>();
         foreach (PlayerController c in players)
         {
             if (!c.IsAttacking)
@@ -29,7 +35,7 @@ static class Physics
             if (c.IsAttacking && weapon != null)
             {
                 HashSet<GameObject> hit = _swings.TryGetValue(c, out hit) ? hit : _swings[c] = new HashSet<GameObject>();
-                float reach = 1.5f * Mathf.Min(c.Player.KillCount * 0.15f + 1.5f, 4);
+                float reach = 1.5f * c._swordTransform.localScale.y;
                 foreach (GameObject body in bodies.Where(b => b != c._bodyRigidBody.gameObject))
                 {
                     if (Near(body, c, reach) && hit.Add(body))
@@ -47,7 +53,15 @@ static class Physics
                     Touch(trigger.OnTriggerEnter2D, food.name, Const.Food);
                 }
             }
+            foreach (GameObject other in _bricks.Concat(PlayerController.KidGos).ToList())
+            {
+                if (trigger != null && other && other.activeInHierarchy && Near(other, c, 1f) && contacts.Add((c, other)) && !_contacts.Contains((c, other)))
+                {
+                    Touch(trigger.OnTriggerEnter2D, other.name, PlayerController.KidGos.Contains(other) ? Const.Kid : Const.Brick);
+                }
+            }
         }
+        _contacts = contacts;
     }
 
     static bool Near(GameObject go, PlayerController c, float distance)
