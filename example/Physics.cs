@@ -24,6 +24,7 @@ static class Physics
         List<PlayerController> players = KBEngineApp.app.entities.Values.Select(e => e.renderObj as PlayerController).Where(c => c != null && c.TransForm).ToList();
         List<GameObject> bodies = players.Select(c => c._bodyRigidBody.gameObject)
             .Concat(PlayerController.KidGos).Concat(PlayerController.GiantGos).Where(go => go && go.activeInHierarchy).ToList();
+        List<GameObject> comers = _bricks.Concat(PlayerController.KidGos).Where(go => go && go.activeInHierarchy).ToList();
         HashSet<(PlayerController, GameObject)> contacts = new HashSet<(PlayerController, GameObject)>();
         foreach (PlayerController c in players)
         {
@@ -53,9 +54,9 @@ static class Physics
                     Touch(trigger.OnTriggerEnter2D, food.name, Const.Food);
                 }
             }
-            foreach (GameObject other in _bricks.Concat(PlayerController.KidGos).ToList())
+            foreach (GameObject other in comers)
             {
-                if (trigger != null && other && other.activeInHierarchy && Near(other, c, 1f) && contacts.Add((c, other)) && !_contacts.Contains((c, other)))
+                if (trigger != null && Near(other, c, 1f) && contacts.Add((c, other)) && !_contacts.Contains((c, other)))
                 {
                     Touch(trigger.OnTriggerEnter2D, other.name, PlayerController.KidGos.Contains(other) ? Const.Kid : Const.Brick);
                 }
