@@ -87,7 +87,9 @@ public class KidController : MonoBehaviour {
             Target = null;
             for (int i = 0; i < Player.Players.Count; i++) {
                 if (Player.Players[i].id == Kid.TargetID) {
-                    Target = (Player.Players[i].renderObj as PlayerController).TransForm;
+                    if (Player.Players[i].renderObj != null) {
+                        Target = (Player.Players[i].renderObj as PlayerController).TransForm;
+                    }
                     break;
                 }
             }

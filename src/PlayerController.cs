@@ -605,7 +605,7 @@ public class PlayerController : MonoBehaviour {
 
     void UpdateForAi() {
         if (Player.ResetTarget) {
-            _nextTelportTime = Random.Range(10f, 20f);
+            _nextTelportTime = Time.time + Random.Range(10f, 20f);
             CanMove = false;
             if (Player.ResetPosX > TransForm.position.x) {
                 TurnDirection(true);
@@ -638,7 +638,7 @@ public class PlayerController : MonoBehaviour {
 
         if (Target != null && !Target.gameObject.activeInHierarchy) {
             Target = null;
-            _nextSearchTargetTime -= Time.time + 0.5f;
+            _nextSearchTargetTime = Time.time + 0.5f;
         }
         
         if (CanMove) {
@@ -646,7 +646,7 @@ public class PlayerController : MonoBehaviour {
             if (Player.ControllID == global::Player.Mine.id) {
                 if (Target != null) {
                     if (Time.time > _nextTelportTime) {
-                        _nextTelportTime = Random.Range(10f, 20f);
+                        _nextTelportTime = Time.time + Random.Range(10f, 20f);
 
                         PrepairTeleport();
                     }

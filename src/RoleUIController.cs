@@ -143,10 +143,11 @@ public class RoleUIController : MonoBehaviour
 
     private void ItemClick(EventContext context)
     {
-        if (Time.time>_lastClickTime)
+        if (Time.time<=_lastClickTime)
         {
-            _lastClickTime = Time.time + 3;
+            return;
         }
+        _lastClickTime = Time.time + 3;
 
         GComponent button = context.sender as GComponent;
         RoleConfig item = button.data as RoleConfig;
@@ -202,7 +203,9 @@ public class RoleUIController : MonoBehaviour
 
     private IEnumerator CheckMoneyChanged(uint coins)
     {
-        while(true)
+        // A refused or unanswered buy leaves the coins as they were: stop waiting after 5 s.
+        float endTime = Time.time + 5;
+        while(Time.time < endTime)
         {
             if(Player.Mine.Coins!= coins)
             {

@@ -86,13 +86,15 @@ public class TeamUIController : MonoBehaviour
     void FillPlayerInfo(string name, ushort roleID, int entityID, FairyGUI.GComponent com)
     {
         com.GetChild("name").text = name;
+        // SomeOneJoin and SomeOneLeave read this id to find free or matching slots.
+        com.data = entityID;
         FileHelper.GetTexture(roleID + "_1.png", (tex) =>
         {
             if (tex != null)
             {
-                // Textures arrive later. A null parent means the slot was removed, so the result
-                // is dropped.
-                if (com.parent != null)
+                // Textures arrive later. A null parent means the slot was removed, and another id
+                // that the slot was cleared or given to another member, so the result is dropped.
+                if (com.parent != null && entityID.Equals(com.data))
                 {
                     com.GetChild("figure").asCom.GetChild("icon").asCom.GetChild("face").asLoader.texture = new FairyGUI.NTexture(tex);
                 }
@@ -102,14 +104,12 @@ public class TeamUIController : MonoBehaviour
         {
             if (tex != null)
             {
-                if (com.parent != null)
+                if (com.parent != null && entityID.Equals(com.data))
                 {
                     com.GetChild("figure").asCom.GetChild("icon").asCom.GetChild("back").asLoader.texture = new FairyGUI.NTexture(tex);
                 }
             }
         }, string.Empty);
-        // SomeOneJoin and SomeOneLeave read this id to find free or matching slots.
-        com.data = entityID;
     }
 
     private void OnBtnAA(FairyGUI.EventContext context)
@@ -166,6 +166,11 @@ public class TeamUIController : MonoBehaviour
         gcom.GetChild("name").text = name;
         gcom.data = id;
 
+        // A rebound item no longer shows the chosen friend: the choice is dropped with its mark.
+        if (_selectedItem == gcom)
+        {
+            _selectedItem = null;
+        }
         gcom.GetChild("select").visible = false;
         FileHelper.GetTexture(roleID + "_1.png", (tex) =>
         {

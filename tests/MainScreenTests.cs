@@ -175,6 +175,20 @@ public class MainScreenTests
         game.RunUntilShown("Role/roleList/5");
         Assert.Equal(Settings.Game.RoleConfigs.Select(r => r.Name), Enumerable.Range(0, 6).Select(i => game.Text("Role/roleList/" + i + "/name")));
         Assert.Equal("using", Page("Role/roleList/0"));
+        // A buy that the server refuses leaves the coins, and a later buy still goes out.
+        Settings.Game.RoleConfigs[1].Price += 1000;
+        try
+        {
+            game.Click("Role/roleList/1/btnPrice");
+            Assert.Equal("金币不足", game.Text("window_key_1/title"));
+        }
+        finally
+        {
+            Settings.Game.RoleConfigs[1].Price -= 1000;
+        }
+        game.Click("window_key_1/button_confirm");
+        game.Run(5);
+        Assert.Equal("buy", Page("Role/roleList/1"));
         game.Click("Role/roleList/1/btnPrice");
         game.RunUntil(() => Page("Role/roleList/1") == "own", 5, "the bought role");
         uint coins = (uint)(Settings.StartCoins + Settings.DailyCoins - Settings.Game.RoleConfigs[1].Price);

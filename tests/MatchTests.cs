@@ -33,9 +33,7 @@ public class MatchTests : IDisposable
     // list of online friends, which an earlier test's window may have kept, expires first (10 s).
     static void Team(Game game, Bot bot, string button)
     {
-        bot.Call("ReqFriendAdd", Player.Mine.No, (byte)0);
-        game.RunUntil(() => Cache.Instance.Friends.ContainsKey(bot.No));
-        KBEngine.Event.fireIn("ReqFriendAdd", bot.No, (byte)1);
+        Befriend(game, bot);
         game.Run(10);
         game.Click(button);
         Assert.Equal(NameOf(bot), game.Text("team/friendsList/0/name"));
@@ -47,6 +45,13 @@ public class MatchTests : IDisposable
         Assert.Equal((byte)MainUIController.Instance.FightMode, bot.WaitCall("OnInviteIntoTeam")[0]);
         bot.Call("ReqAcceptTeam");
         game.RunUntil(() => game.Text("team/player2/name") == NameOf(bot));
+    }
+
+    static void Befriend(Game game, Bot bot)
+    {
+        bot.Call("ReqFriendAdd", Player.Mine.No, (byte)0);
+        game.RunUntil(() => Cache.Instance.Friends.ContainsKey(bot.No));
+        KBEngine.Event.fireIn("ReqFriendAdd", bot.No, (byte)1);
     }
 
     static string NameOf(Bot bot)
@@ -102,6 +107,17 @@ public class MatchTests : IDisposable
         Game game = Game.Home();
         using Bot bot = new Bot();
         Team(game, bot, "btnSingle");
+        // A refreshed list rebinds its items: the chosen friend is dropped, not swapped for another.
+        using Bot other = new Bot();
+        Befriend(game, other);
+        KBEngine.Event.fireIn("ReqFriends", (byte)2);
+        game.RunUntilShown("team/friendsList/1");
+        game.Click("team/friendsList/0");
+        KBEngine.Event.fireIn("ReqFriends", (byte)2);
+        game.Run(0.5f);
+        game.Click("team/btnAA");
+        Assert.Equal("请选择好友", game.Text("window_key_1/title"));
+        game.Click("window_key_1/button_confirm");
         game.Click("team/btnClose");
         Assert.Null(Commands.Find("team"));
         bot.WaitCall("OnMemberChange", a => (int)First(a)["id"] == Player.Mine.id && (string)First(a)["name"] == "");
@@ -337,5 +353,21 @@ public class MatchTests : IDisposable
             Assert.Same(Of(k.TargetID).TransForm, (k.renderObj as KidController).Target));
         Assert.All(start, g => Assert.NotEqual(g.Value, g.Key.transform.position));
         Assert.All(Player.Players.Where(p => !p.IsNotAI), p => Assert.NotEqual(Player.Mine.GetRandomMapPostion(p.id), (Vector2)Of(p.id).TransForm.position));
+        // Late in the game too, an AI waits 10 to 20 s between its teleports.
+        game.RunUntil(() => Time.time > 25, 30);
+        PlayerController[] ais = Player.Players.Where(p => !p.IsNotAI).Select(p => Of(p.id)).ToArray();
+        int[] teleports = new int[ais.Length];
+        bool[] was = ais.Select(c => c.IsTeleport).ToArray();
+        float end = Time.time + 9;
+        game.RunUntil(() =>
+        {
+            for (int i = 0; i < ais.Length; i++)
+            {
+                teleports[i] += ais[i].IsTeleport && !was[i] ? 1 : 0;
+                was[i] = ais[i].IsTeleport;
+            }
+            return Time.time > end;
+        });
+        Assert.All(teleports, n => Assert.InRange(n, 0, 1));
     }
 }
