@@ -570,7 +570,7 @@ public class Player : Entity
                 break;
             // param1 is the bonus amount and param2 the entity id of the scoring player.
             case FightCmd.GetBonusScore:
-                Player score = KBEngineApp.app.entities[param2] as Player;
+                Player score = KBEngineApp.app.entities.ContainsKey(param2) ? KBEngineApp.app.entities[param2] as Player : null;
                 if (score != null)
                 {
                     GameUIController.Instance.ShowScoreBonus(param1, score.Name);
@@ -741,7 +741,7 @@ public class Player : Entity
 
         // Sends set-info head 1 with "position\n\nvalue", e.g. "3\n\n1".
         if (notifyServer)
-            Event.fireIn(Event_IN_ReqSetInfo, 1, flagPosition.ToString() + "\n\n" + value.ToString());
+            Event.fireIn(Event_IN_ReqSetInfo, (byte)SetInfoHead.SetFlag, flagPosition.ToString() + "\n\n" + value.ToString());
     }
 
     public void ReqSetInfoInMainThread(SetInfoHead setInfo, string content = "")
