@@ -346,6 +346,7 @@ public class Cache
                     rewardUI.GetChild("name").visible = true;
                     rewardUI.GetChild("name").text = i.Info;
                     rewardUI.GetChild("n87").visible = false;
+                    rewardUI.GetChild("n86").visible = true;
                 }
                 else
                 {
@@ -354,6 +355,7 @@ public class Cache
                     rewardUI.GetChild("name").visible = false;
                     rewardUI.GetChild("num").text = i.Info;
                     rewardUI.GetChild("n86").visible = false;
+                    rewardUI.GetChild("n87").visible = true;
                 }
             };
             showInfo(item);

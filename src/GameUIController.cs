@@ -103,7 +103,7 @@ public class GameUIController : MonoBehaviour
         {
             OnBtnSpeed(null);
         }
-        if(Input.GetKey(KeyCode.D))
+        if(Input.GetKeyDown(KeyCode.D))
         {
             OnBtnBrick(null);
         }

@@ -165,9 +165,7 @@ public class GameUIController4vs4vs4 : GameUIController
             {
                 OnBtnSpeed(null);
             }
-            // GetKey fires on every frame while D is held, unlike A and S, which fire once per
-            // press.
-            if (Input.GetKey(KeyCode.D))
+            if (Input.GetKeyDown(KeyCode.D))
             {
                 OnBtnBrick(null);
             }

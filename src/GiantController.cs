@@ -94,7 +94,7 @@ public class GiantController : MonoBehaviour {
 			TransForm.localScale = Vector3.one;
 		}
 		else{
-			TransForm.localScale = new Vector3(-1,1,0);
+			TransForm.localScale = new Vector3(-1,1,1);
 		}
 	}
 

@@ -147,7 +147,7 @@ public class MainUIController :MonoBehaviour
         {
             KDWeChatUtil.Share(ShareType.WXSceneSession, Cache.Instance.PlayerInfo.GameConfig.ShareTitle, Cache.Instance.PlayerInfo.GameConfig.ShareDesc, img,
                 Cache.Instance.PlayerInfo.GameConfig.ShareUrl+ "?no=" + Player.Mine.No+
-                "&uname="+ Player.Mine.Name+
+                "&uname="+ Uri.EscapeDataString(Player.Mine.Name)+
                 "&bundleid=" + Application.identifier+
                 "&roleID="+ roleID,
                 
@@ -168,7 +168,7 @@ public class MainUIController :MonoBehaviour
         share.GetChild("btnArea").onClick.Add(() => {
             KDWeChatUtil.Share(ShareType.WXSceneTimeline, Cache.Instance.PlayerInfo.GameConfig.ShareTitle, Cache.Instance.PlayerInfo.GameConfig.ShareDesc, img,
                 Cache.Instance.PlayerInfo.GameConfig.ShareUrl + "?no=" + Player.Mine.No+
-                "&uname=" + Player.Mine.Name+
+                "&uname=" + Uri.EscapeDataString(Player.Mine.Name)+
                 "&bundleid=" + Application.identifier +
                 "&roleID=" + roleID,
                 

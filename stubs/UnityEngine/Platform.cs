@@ -59,11 +59,6 @@ namespace UnityEngine
         {
             return _down.Contains(key);
         }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return _down.Contains(key);
-        }
     }
 
     public enum SystemLanguage
