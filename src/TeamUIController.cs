@@ -93,7 +93,7 @@ public class TeamUIController : MonoBehaviour
             if (tex != null)
             {
                 // Textures arrive later. A null parent means the slot was removed, and another id
-                // that the slot was cleared or given to another member, so the result is dropped.
+                // means it was cleared or given to another member: either way the result is dropped.
                 if (com.parent != null && entityID.Equals(com.data))
                 {
                     com.GetChild("figure").asCom.GetChild("icon").asCom.GetChild("face").asLoader.texture = new FairyGUI.NTexture(tex);
