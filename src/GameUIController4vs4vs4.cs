@@ -10,14 +10,14 @@ public class GameUIController4vs4vs4 : GameUIController
     GLoader _firstFlag;
     GLoader _secondFlag;
     GLoader _thirdFlag;
-    GLoader _forthFlag;
+    GLoader _fourthFlag;
     GObject _enemy1Flag;
     GObject _enemy2Flag;
 
     GProgressBar _firstProgress;
     GProgressBar _secondProgress;
     GProgressBar _thirdProgress;
-    GProgressBar _forthProgress;
+    GProgressBar _fourthProgress;
 
     GObject _txtFps;
 
@@ -98,26 +98,26 @@ public class GameUIController4vs4vs4 : GameUIController
         _firstFlag = UI.GetChild("redFlag").asLoader;
         _secondFlag = UI.GetChild("greenFlag").asLoader;
         _thirdFlag = UI.GetChild("yellowFlag").asLoader;
-        _forthFlag = UI.GetChild("pinkFlag").asLoader;
-        GObject btnAttack = UI.GetChild("btnAttack");
+        _fourthFlag = UI.GetChild("pinkFlag").asLoader;
+        GObject button = UI.GetChild("btnAttack");
         _title = UI.GetChild("title").asCom;
         _title.visible = false;
 
 
-        btnAttack.onClick.Add(OnBtnAttack);
+        button.onClick.Add(OnBtnAttack);
         // The same local is reused for each button. Clearing sound silences the click for every
         // button.
-        btnAttack.asButton.sound = null;
+        button.asButton.sound = null;
 
-        btnAttack = UI.GetChild("btnBrick");
-        btnAttack.onClick.Add(OnBtnBrick);
-        btnAttack.asButton.sound = null;
-        BrickMask = btnAttack.asCom.GetChild("black").asLoader;
+        button = UI.GetChild("btnBrick");
+        button.onClick.Add(OnBtnBrick);
+        button.asButton.sound = null;
+        BrickMask = button.asCom.GetChild("black").asLoader;
 
-        btnAttack = UI.GetChild("btnSpeed");
-        btnAttack.onClick.Add(OnBtnSpeed);
-        btnAttack.asButton.sound = null;
-        SpeedMask = btnAttack.asCom.GetChild("black").asLoader;
+        button = UI.GetChild("btnSpeed");
+        button.onClick.Add(OnBtnSpeed);
+        button.asButton.sound = null;
+        SpeedMask = button.asCom.GetChild("black").asLoader;
 
         // The masks start with fillAmount 0, so no button is covered when the match opens.
         this.BrickMask.fillAmount = 0;
@@ -126,14 +126,14 @@ public class GameUIController4vs4vs4 : GameUIController
         _firstProgress = UI.GetChild("lengthRed").asProgress;
         _secondProgress = UI.GetChild("lengthGreen").asProgress;
         _thirdProgress = UI.GetChild("lengthYellow").asProgress;
-        _forthProgress = UI.GetChild("lengthPink").asProgress;
+        _fourthProgress = UI.GetChild("lengthPink").asProgress;
 
         // Every bar's max is the win target, so a bar is full exactly when a team reaches it.
         int winScore = Cache.Instance.PlayerInfo.TeamWinScore;
         _firstProgress.max = winScore;
         _secondProgress.max = winScore;
         _thirdProgress.max = winScore;
-        _forthProgress.max = winScore;
+        _fourthProgress.max = winScore;
 
         UI.GetChild("length_title").text = "达到" + winScore + "胜利";
 
@@ -180,15 +180,15 @@ public class GameUIController4vs4vs4 : GameUIController
             Player maxFirst = null;
             Player maxSecond = null;
             Player maxThird = null;
-            Player maxForth = null;
+            Player maxFourth = null;
             uint firstScore = 0;
             uint secondScore = 0;
             uint thirdScore = 0;
-            uint forthScore = 0;
-            uint firstTeamIDScore = 0;
-            uint secondTeamIDScore = 0;
-            uint thirdTeamIDScore = 0;
-            uint forthTeamIDScore = 0;
+            uint fourthScore = 0;
+            uint firstHats = 0;
+            uint secondHats = 0;
+            uint thirdHats = 0;
+            uint fourthHats = 0;
             // Players whose TeamID is outside 1-4 are ignored. A team with no players gets no
             // entry and no slot.
             for (int i = 0; i < Player.Players.Count; i++)
@@ -199,7 +199,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     firstScore += t.Score;
                     // The tie-break value sums DieCount * 3 + Hat over the team. For example,
                     // members with (DieCount 2, Hat 1) and (DieCount 0, Hat 4) give 7 + 4 = 11.
-                    firstTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    firstHats += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxFirst == null)
                     {
                         maxFirst = t;
@@ -216,7 +216,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 else if (t.TeamID == 2)
                 {
                     secondScore += t.Score;
-                    secondTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    secondHats += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxSecond == null)
                     {
                         maxSecond = t;
@@ -232,7 +232,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 else if (t.TeamID == 3)
                 {
                     thirdScore += t.Score;
-                    thirdTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    thirdHats += (uint)(t.DieCount * 3 + t.Hat);
                     if (maxThird == null)
                     {
                         maxThird = t;
@@ -247,17 +247,17 @@ public class GameUIController4vs4vs4 : GameUIController
                 }
                 else if (t.TeamID == 4)
                 {
-                    forthScore += t.Score;
-                    forthTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
-                    if (maxForth == null)
+                    fourthScore += t.Score;
+                    fourthHats += (uint)(t.DieCount * 3 + t.Hat);
+                    if (maxFourth == null)
                     {
-                        maxForth = t;
+                        maxFourth = t;
                     }
                     else
                     {
-                        if (t.Score > maxForth.Score)
+                        if (t.Score > maxFourth.Score)
                         {
-                            maxForth = t;
+                            maxFourth = t;
                         }
                     }
                 }
@@ -265,19 +265,19 @@ public class GameUIController4vs4vs4 : GameUIController
             _scores.Clear();
             if (maxFirst != null)
             {
-                _scores.Add(new PlayerScore { Score = firstScore, Hat = firstTeamIDScore, First = maxFirst });
+                _scores.Add(new PlayerScore { Score = firstScore, Hat = firstHats, First = maxFirst });
             }
             if (maxSecond != null)
             {
-                _scores.Add(new PlayerScore { Score = secondScore, Hat = secondTeamIDScore, First = maxSecond });
+                _scores.Add(new PlayerScore { Score = secondScore, Hat = secondHats, First = maxSecond });
             }
             if (maxThird != null)
             {
-                _scores.Add(new PlayerScore { Score = thirdScore, Hat = thirdTeamIDScore, First = maxThird });
+                _scores.Add(new PlayerScore { Score = thirdScore, Hat = thirdHats, First = maxThird });
             }
-            if (maxForth != null)
+            if (maxFourth != null)
             {
-                _scores.Add(new PlayerScore { Score = forthScore, Hat = forthTeamIDScore, First = maxForth });
+                _scores.Add(new PlayerScore { Score = fourthScore, Hat = fourthHats, First = maxFourth });
             }
             // Teams with higher Score come first. On equal Score the lower Hat wins, then the
             // lower id of the top scorer. The slots below follow this order, not team numbers.
@@ -288,7 +288,7 @@ public class GameUIController4vs4vs4 : GameUIController
             if (_scores.Count > 0)
             {
                 Player p = _scores[0].First;
-                Color color = (p).Color;
+                Color color = p.Color;
                 // The slot's flag is hidden when isPlayer() holds for the team's top scorer.
                 // _meFlag is positioned on Player.Mine separately below.
                 if (!p.isPlayer())
@@ -308,17 +308,17 @@ public class GameUIController4vs4vs4 : GameUIController
                 // The bar takes the leader's colour, because a slot can hold a different team on
                 // each refresh.
                 _firstProgress.GetChild("bar").asImage.color = color;
-                _firstProgress.value = (_scores[0].Score);
+                _firstProgress.value = _scores[0].Score;
             }
 
             if (_scores.Count > 1)
             {
                 Player p = _scores[1].First;
-                Color color = (p).Color;
+                Color color = p.Color;
                 if (!p.isPlayer())
                 {
                     _secondFlag.visible = true;
-                    _secondFlag.url = (p).ColorUrl;
+                    _secondFlag.url = p.ColorUrl;
                     if (p.renderObj != null)
                     {
                         ShowPostion(p.renderObj as PlayerController, _secondFlag);
@@ -330,18 +330,18 @@ public class GameUIController4vs4vs4 : GameUIController
                 }
 
                 _secondProgress.GetChild("bar").asImage.color = color;
-                _secondProgress.value = (_scores[1].Score);
+                _secondProgress.value = _scores[1].Score;
             }
 
             if (_scores.Count > 2)
             {
                 Player p = _scores[2].First;
-                Color color = (p).Color;
+                Color color = p.Color;
                 if (!p.isPlayer())
                 {
                     _thirdFlag.visible = true;
-                    _thirdFlag.url = (p).ColorUrl;
-                    if (p != null && p.renderObj != null)
+                    _thirdFlag.url = p.ColorUrl;
+                    if (p.renderObj != null)
                     {
                         ShowPostion(p.renderObj as PlayerController, _thirdFlag);
                     }
@@ -352,29 +352,29 @@ public class GameUIController4vs4vs4 : GameUIController
                 }
 
                 _thirdProgress.GetChild("bar").asImage.color = color;
-                _thirdProgress.value = (_scores[2].Score);
+                _thirdProgress.value = _scores[2].Score;
             }
 
             if (_scores.Count > 3)
             {
                 Player p = _scores[3].First;
-                Color color = (p).Color;
+                Color color = p.Color;
                 if (!p.isPlayer())
                 {
-                    _forthFlag.visible = true;
-                    _forthFlag.url = p.ColorUrl;
-                    if (p != null && p.renderObj != null)
+                    _fourthFlag.visible = true;
+                    _fourthFlag.url = p.ColorUrl;
+                    if (p.renderObj != null)
                     {
-                        ShowPostion(p.renderObj as PlayerController, _forthFlag);
+                        ShowPostion(p.renderObj as PlayerController, _fourthFlag);
                     }
                 }
                 else
                 {
-                    _forthFlag.visible = false;
+                    _fourthFlag.visible = false;
                 }
 
-                _forthProgress.GetChild("bar").asImage.color = color;
-                _forthProgress.value = (_scores[3].Score);
+                _fourthProgress.GetChild("bar").asImage.color = color;
+                _fourthProgress.value = _scores[3].Score;
             }
 
 
@@ -397,12 +397,12 @@ public class GameUIController4vs4vs4 : GameUIController
                     {
                         _enemy1Flag.visible = false;
                         _enemy2Flag.visible = false;
-                        KBEngine.Entity dd;
-                        // If the entity is not found, dd stays null and the marker remains hidden.
-                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[0], out dd);
-                        if (dd != null && dd.renderObj != null)
+                        KBEngine.Entity hater;
+                        // If the entity is not found, hater stays null and the marker remains hidden.
+                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[0], out hater);
+                        if (hater != null && hater.renderObj != null)
                         {
-                            ShowPostion(dd.renderObj as PlayerController, _enemy1Flag);
+                            ShowPostion(hater.renderObj as PlayerController, _enemy1Flag);
                             _enemy1Flag.visible = true;
                         }
                     }
@@ -410,17 +410,17 @@ public class GameUIController4vs4vs4 : GameUIController
                     {
                         _enemy1Flag.visible = false;
                         _enemy2Flag.visible = false;
-                        KBEngine.Entity dd;
-                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[0], out dd);
-                        if (dd != null && dd.renderObj != null)
+                        KBEngine.Entity hater;
+                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[0], out hater);
+                        if (hater != null && hater.renderObj != null)
                         {
-                            ShowPostion(dd.renderObj as PlayerController, _enemy1Flag);
+                            ShowPostion(hater.renderObj as PlayerController, _enemy1Flag);
                             _enemy1Flag.visible = true;
                         }
-                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[1], out dd);
-                        if (dd != null && dd.renderObj != null)
+                        KBEngine.KBEngineApp.app.entities.TryGetValue(p.Haters[1], out hater);
+                        if (hater != null && hater.renderObj != null)
                         {
-                            ShowPostion(dd.renderObj as PlayerController, _enemy2Flag);
+                            ShowPostion(hater.renderObj as PlayerController, _enemy2Flag);
                             _enemy2Flag.visible = true;
                         }
                     }
@@ -473,13 +473,13 @@ public class GameUIController4vs4vs4 : GameUIController
 
             // Rebuilds team totals from scratch at match end, independent of the _scores list used
             // by the HUD.
-            List<TeamScores> lScores = new List<TeamScores>();
-            uint firstScore = 0, secondScore = 0, thirdScore = 0, forthScore = 0;
-            uint firstTeamIDScore = 0, secondTeamIDScore = 0, thirdTeamIDScore = 0, forthTeamIDScore = 0;
+            List<TeamScores> teamScores = new List<TeamScores>();
+            uint firstScore = 0, secondScore = 0, thirdScore = 0, fourthScore = 0;
+            uint firstHats = 0, secondHats = 0, thirdHats = 0, fourthHats = 0;
             List<Player> firstPlayers = null;
             List<Player> secondPlayers = null;
             List<Player> thirdPlayers = null;
-            List<Player> forthPlayers = null;
+            List<Player> fourthPlayers = null;
             for (int i = 0; i < Player.Players.Count; i++)
             {
                 Player t = Player.Players[i];
@@ -491,7 +491,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     firstPlayers.Add(t);
                     firstScore += t.Score;
-                    firstTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    firstHats += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 2)
                 {
@@ -501,7 +501,7 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     secondPlayers.Add(t);
                     secondScore += t.Score;
-                    secondTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    secondHats += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 3)
                 {
@@ -511,37 +511,37 @@ public class GameUIController4vs4vs4 : GameUIController
                     }
                     thirdPlayers.Add(t);
                     thirdScore += t.Score;
-                    thirdTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    thirdHats += (uint)(t.DieCount * 3 + t.Hat);
                 }
                 else if (t.TeamID == 4)
                 {
-                    if (forthPlayers == null)
+                    if (fourthPlayers == null)
                     {
-                        forthPlayers = new List<Player>();
+                        fourthPlayers = new List<Player>();
                     }
-                    forthPlayers.Add(t);
-                    forthScore += t.Score;
-                    forthTeamIDScore += (uint)(t.DieCount * 3 + t.Hat);
+                    fourthPlayers.Add(t);
+                    fourthScore += t.Score;
+                    fourthHats += (uint)(t.DieCount * 3 + t.Hat);
                 }
             }
             if (firstPlayers != null)
             {
-                lScores.Add(new TeamScores { Score = firstScore, Hat = firstTeamIDScore, players = firstPlayers, TeamID = 1 });
+                teamScores.Add(new TeamScores { Score = firstScore, Hat = firstHats, players = firstPlayers, TeamID = 1 });
             }
             if (secondPlayers != null)
             {
-                lScores.Add(new TeamScores { Score = secondScore, Hat = secondTeamIDScore, players = secondPlayers, TeamID = 2 });
+                teamScores.Add(new TeamScores { Score = secondScore, Hat = secondHats, players = secondPlayers, TeamID = 2 });
             }
             if (thirdPlayers != null)
             {
-                lScores.Add(new TeamScores { Score = thirdScore, Hat = thirdTeamIDScore, players = thirdPlayers, TeamID = 3 });
+                teamScores.Add(new TeamScores { Score = thirdScore, Hat = thirdHats, players = thirdPlayers, TeamID = 3 });
             }
-            if (forthPlayers != null)
+            if (fourthPlayers != null)
             {
-                lScores.Add(new TeamScores { Score = forthScore, Hat = forthTeamIDScore, players = forthPlayers, TeamID = 4 });
+                teamScores.Add(new TeamScores { Score = fourthScore, Hat = fourthHats, players = fourthPlayers, TeamID = 4 });
             }
 
-            lScores.Sort(TeamScoreCompare);
+            teamScores.Sort(TeamScoreCompare);
 
             var rankWindow = UIPackage.CreateObject(Const.MainPackageName, "GameOverPanel444").asCom;
             Tools.SetComponentFullScreen(rankWindow);
@@ -553,7 +553,7 @@ public class GameUIController4vs4vs4 : GameUIController
                 // The header image is looked up in the package by this place label, so an item
                 // with that exact name must exist for each of the four places.
                 string mingci = "第" + (i + 1) + "名";
-                if (lScores.Count <= i)
+                if (teamScores.Count <= i)
                     continue;
                 {
                     //排名
@@ -563,8 +563,8 @@ public class GameUIController4vs4vs4 : GameUIController
                 // Numbering restarts at 1 for each team. Sort reorders the team's list in place,
                 // using the base class Compare.
                 int index = 1;
-                lScores[i].players.Sort(Compare);
-                foreach (var s in lScores[i].players)
+                teamScores[i].players.Sort(Compare);
+                foreach (var s in teamScores[i].players)
                 {
                     var item = rankList.AddItemFromPool().asCom;
                     ShowRankItem(item, s, index, mvp, greenKing, false);
