@@ -25,26 +25,24 @@ public class GiantController : MonoBehaviour {
 	internal static void Create(Giant giant,Vector2 startPos){
 		GameObject go = GameObject.Instantiate(Resources.Load<GameObject>("Prefab/gaint"));
 		go.name = giant.id.ToString();
-		GiantController playerController = go.AddComponent<GiantController>();
-		playerController.TransForm = go.transform;
-		playerController.ResetPostion(startPos);
+		GiantController controller = go.AddComponent<GiantController>();
+		controller.TransForm = go.transform;
+		controller.ResetPostion(startPos);
 
-		playerController.TransForm = go.transform;
+		controller.MyAnimator = go.GetComponent<Animator>();
+		controller.MyAnimator.SetBool(Const.RunValue,false);
+		controller.Giant = giant;
 
-		playerController.MyAnimator = go.GetComponent<Animator>();
-		playerController.MyAnimator.SetBool(Const.RunValue,false);
-		playerController.Giant = giant;
+		controller.Speed = controller._normalSpeed;
 
-		playerController.Speed = playerController._normalSpeed;
+		controller._nameBar = UIPackage.CreateObject(Const.MainPackageName,"name").asCom;
+		controller._nameBar.SetPivot(0.5f,0.5f,true);
 
-		playerController._nameBar = UIPackage.CreateObject(Const.MainPackageName,"name").asCom;
-		playerController._nameBar.SetPivot(0.5f,0.5f,true);
+		controller._wordGrp = controller._nameBar.GetChild("groWord").asGroup;
+		controller._wordGrp.visible = false;
 
-		playerController._wordGrp = playerController._nameBar.GetChild("groWord").asGroup;
-		playerController._wordGrp.visible = false;
-
-		GRoot.inst.AddChild(playerController._nameBar);
-		giant.renderObj = playerController;
+		GRoot.inst.AddChild(controller._nameBar);
+		giant.renderObj = controller;
 
 		//站立，运动，
 		PlayerController.GiantGos.Add(go);

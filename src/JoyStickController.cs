@@ -67,9 +67,7 @@ public class JoyStickController {
     void OnEnd(FairyGUI.EventContext context) {
         IsTouching = false;
         if (MyController != null) {
-            if(MyController != null) {
-                MyController.SetMainPlayerSpeed(false);
-            }
+            MyController.SetMainPlayerSpeed(false);
             _direction = 0;
         }
     }

@@ -65,9 +65,9 @@ public class KidController : MonoBehaviour {
                 TransForm.localScale = new Vector3(-1, 1, 1);
             }
         }
-        float dest = Speed * Time.deltaTime;
-        Vector3 addP = Direction * dest;
-        TransForm.position += addP;
+        float distance = Speed * Time.deltaTime;
+        Vector3 offset = Direction * distance;
+        TransForm.position += offset;
     }
 
     bool _canMove;
@@ -140,8 +140,8 @@ public class KidController : MonoBehaviour {
         }
     }
 
-    internal void ResetPostion(Vector2 vector2) {        
-       this.TransForm.position = vector2;
+    internal void ResetPostion(Vector2 resetPos) {        
+       this.TransForm.position = resetPos;
     }
 
     private void LateUpdate()

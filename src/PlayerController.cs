@@ -365,7 +365,7 @@ public class PlayerController : MonoBehaviour {
         else {
             _predictLengthLeft -= move;
             Vector3 netMoveThisFrame = _netMoveDirection * move;
-            TransForm.position += (Vector3)netMoveThisFrame;
+            TransForm.position += netMoveThisFrame;
         }
     }
 
@@ -388,8 +388,8 @@ public class PlayerController : MonoBehaviour {
         }
 
         if (Speed != 0) {
-            Vector3 speed = (Vector3)(Time.deltaTime * Speed * Direction);
-            Vector3 pos = TransForm.position + speed;
+            Vector3 offset = Time.deltaTime * Speed * Direction;
+            Vector3 pos = TransForm.position + offset;
 
             bool isCorner = false;
 
@@ -541,10 +541,10 @@ public class PlayerController : MonoBehaviour {
         }
     }
 
-    public void ShowLines(LinesType liensType) {
+    public void ShowLines(LinesType linesType) {
         string word = string.Empty;
         AudioClip voice = null;
-        switch (liensType) {
+        switch (linesType) {
             case LinesType.Born:
                 word = Cache.Instance.PlayerInfo.Word1;
                 voice = Cache.Instance.PlayerInfo.Voice1;
@@ -619,16 +619,16 @@ public class PlayerController : MonoBehaviour {
 
             Target = null;
             if (KBEngineApp.app.entities.ContainsKey(Player.TargetID)) {
-                var controller = KBEngineApp.app.entities[Player.TargetID];
-                if (controller.renderObj != null) {
-                    if (controller.renderObj is PlayerController) {
-                        Target = (controller.renderObj as PlayerController).TransForm;
+                var targetEntity = KBEngineApp.app.entities[Player.TargetID];
+                if (targetEntity.renderObj != null) {
+                    if (targetEntity.renderObj is PlayerController) {
+                        Target = (targetEntity.renderObj as PlayerController).TransForm;
                     }
-                    else if (controller.renderObj is KidController) {
-                        Target = (controller.renderObj as KidController).TransForm;
+                    else if (targetEntity.renderObj is KidController) {
+                        Target = (targetEntity.renderObj as KidController).TransForm;
                     }
-                    else if (controller.renderObj is GiantController) {
-                        Target = (controller.renderObj as GiantController).TransForm;
+                    else if (targetEntity.renderObj is GiantController) {
+                        Target = (targetEntity.renderObj as GiantController).TransForm;
                     }
                 }
             }
@@ -656,7 +656,7 @@ public class PlayerController : MonoBehaviour {
                         PrepairThrowBrick();
                     }
 
-                    if (Vector3.SqrMagnitude(TransForm.position - Target.position) < _weaponSqlLength) {
+                    if (Vector3.SqrMagnitude(TransForm.position - Target.position) < _weaponSqrLength) {
                         PrepairAttack();
                         Target = null;
                         _nextSearchTargetTime = Time.time + 0.5f;
@@ -681,7 +681,7 @@ public class PlayerController : MonoBehaviour {
             return;
         }
         if (Time.time > _nextChangeDirectionTime) {
-            Direction = (Vector2)(Target.position - TransForm.position).normalized;
+            Direction = (Target.position - TransForm.position).normalized;
 
             _nextChangeDirectionTime = Time.time + 0.5f;
 
@@ -708,7 +708,7 @@ public class PlayerController : MonoBehaviour {
 
         float moveLength = Speed * Time.deltaTime;
 
-        Vector3 toMove = (Vector3)(Direction * moveLength);
+        Vector3 toMove = Direction * moveLength;
 
         bool isCorner = false;
         TransForm.position = ClampInArea(TransForm.position + toMove, ref isCorner);
@@ -716,7 +716,7 @@ public class PlayerController : MonoBehaviour {
     }
 
     void SearchAndResetTarget(bool forceSend = false) {
-        float maxDis = float.MaxValue;
+        float minDis = float.MaxValue;
         Entity target = null;
         Transform targetTransform = null;
         foreach (var item in KBEngineApp.app.entities.Values) {
@@ -727,24 +727,24 @@ public class PlayerController : MonoBehaviour {
                 continue;
             }
             if (item is Player) {
-                PlayerController player = item.renderObj as PlayerController;
-                if (player == null) {
+                PlayerController playerController = item.renderObj as PlayerController;
+                if (playerController == null) {
                     continue;
                 }
-                if (player.Haters.Contains(Player.id)) {
+                if (playerController.Haters.Contains(Player.id)) {
                     continue;
                 }
-                if (player.Invincible) {
+                if (playerController.Invincible) {
                     continue;
                 }
-                if (Player.TeamID > 0 && Player.TeamID == player.Player.TeamID) {
+                if (Player.TeamID > 0 && Player.TeamID == playerController.Player.TeamID) {
                     continue;
                 }
-                float curDis = Vector3.SqrMagnitude(player.TransForm.position - this.TransForm.position);
-                if (curDis < maxDis) {
-                    maxDis = curDis;
+                float curDis = Vector3.SqrMagnitude(playerController.TransForm.position - this.TransForm.position);
+                if (curDis < minDis) {
+                    minDis = curDis;
                     target = item;
-                    targetTransform = player.TransForm;
+                    targetTransform = playerController.TransForm;
                 }
             }
             else if (item is Kid) {
@@ -756,8 +756,8 @@ public class PlayerController : MonoBehaviour {
                     continue;
                 }
                 float curDis = Vector3.SqrMagnitude(kidController.TransForm.position - this.TransForm.position);
-                if (curDis < maxDis) {
-                    maxDis = curDis;
+                if (curDis < minDis) {
+                    minDis = curDis;
                     target = item;
                     targetTransform = kidController.TransForm;
                 }
@@ -771,8 +771,8 @@ public class PlayerController : MonoBehaviour {
                     continue;
                 }
                 float curDis = Vector3.SqrMagnitude(giantController.TransForm.position - this.TransForm.position);
-                if (curDis < maxDis) {
-                    maxDis = curDis;
+                if (curDis < minDis) {
+                    minDis = curDis;
                     target = item;
                     targetTransform = giantController.TransForm;
                 }
@@ -789,7 +789,7 @@ public class PlayerController : MonoBehaviour {
         }
     }
 
-    float _weaponSqlLength = (1.5f * 1.5f) * (1.5f * 1.5f);
+    float _weaponSqrLength = (1.5f * 1.5f) * (1.5f * 1.5f);
 
     bool _canMove = true;
 
@@ -925,8 +925,8 @@ public class PlayerController : MonoBehaviour {
         }
 
         IsTeleport = true;
-        Vector3 toMove = (Vector3)(Direction * 9f);
-        Vector2 teleportPos = (Vector2)(TransForm.position + toMove);
+        Vector3 toMove = Direction * 9f;
+        Vector2 teleportPos = TransForm.position + toMove;
 
         bool isCorner = true;
         teleportPos = ClampInArea(teleportPos, ref isCorner);
@@ -1347,7 +1347,7 @@ public class PlayerController : MonoBehaviour {
         if (scaleY > 4) {
             scaleY = 4;
         }
-        _weaponSqlLength = 2.25f * scaleY * scaleY;
+        _weaponSqrLength = 2.25f * scaleY * scaleY;
         _swordTransform.localScale = new Vector3(1f, scaleY, 1f);
         _hatTransform.position = _hatAnchorTransform.position;
     }
