@@ -61,11 +61,11 @@ public class MainUIController :MonoBehaviour
 
     private void OnBuyRole(EventContext context)
     {
-        GComponent setUI = UIPackage.CreateObject(Const.MainPackageName, "Role").asCom;
-        RoleUIController controller = setUI.displayObject.gameObject.AddComponent<RoleUIController>();
-        controller.UI = setUI;
-        Tools.SetComponentFullScreen(setUI);
-        GRoot.inst.AddChild(setUI);
+        GComponent roleUI = UIPackage.CreateObject(Const.MainPackageName, "Role").asCom;
+        RoleUIController controller = roleUI.displayObject.gameObject.AddComponent<RoleUIController>();
+        controller.UI = roleUI;
+        Tools.SetComponentFullScreen(roleUI);
+        GRoot.inst.AddChild(roleUI);
 
     }
 
@@ -82,16 +82,16 @@ public class MainUIController :MonoBehaviour
         setUI.GetChild("ID").text = "ID " + Player.Mine.No;
         setUI.GetChild("name").text = Player.Mine.Name;
         setUI.GetChild("btnChange").onClick.Add(() => {
-            string containPlayerName = setUI.GetChild("name").text;
-            if (string.IsNullOrEmpty(containPlayerName))
+            string newName = setUI.GetChild("name").text;
+            if (string.IsNullOrEmpty(newName))
             {
                 Dialog.ShowOk("昵称不能为空", null, string.Empty);
                 return;
             }
-            if (Player.Mine.Name != containPlayerName)
+            if (Player.Mine.Name != newName)
             {
-                Player.Mine.ReqSetInfoInMainThread(SetInfoHead.NickName, containPlayerName);
-                Player.Mine.Name = containPlayerName;
+                Player.Mine.ReqSetInfoInMainThread(SetInfoHead.NickName, newName);
+                Player.Mine.Name = newName;
                 UI.GetChild("name").text = Player.Mine.Name;
             }
             setUI.Dispose();
@@ -264,7 +264,7 @@ public class MainUIController :MonoBehaviour
                 dailyRewardWindow.GetChild("btnGet").onClick.Add(() => {
                     Player.Mine.ReqSetInfoInMainThread(SetInfoHead.GetDailyCoins, string.Empty);
                     dailyRewardWindow.Dispose();
-                    Player.Mine.SetFagValue((int)FlagBit.DailyCoins.Type, (int)FlagBit.DailyCoins.Index,false);
+                    Player.Mine.SetFlagValue((int)FlagBit.DailyCoins.Type, (int)FlagBit.DailyCoins.Index,false);
                 });
                 GRoot.inst.AddChild(dailyRewardWindow);
             }
@@ -339,7 +339,7 @@ public class MainUIController :MonoBehaviour
     {
         Player.Mine.ReqSetInfoInMainThread(SetInfoHead.ReqRewardITaskInfo, string.Empty);
         ShowTaskTip(false);
-        Player.Mine.SetFagValue((int)FlagBit.TaskTip.Type, (int)FlagBit.TaskTip.Index, false);
+        Player.Mine.SetFlagValue((int)FlagBit.TaskTip.Type, (int)FlagBit.TaskTip.Index, false);
     }
 
     public void ShowTaskRwardUI(string msg)
@@ -378,20 +378,20 @@ public class MainUIController :MonoBehaviour
     private void OnNotice(EventContext context)
     {
         Player.Mine.ReqSetInfoInMainThread(SetInfoHead.ReqNoticeInfo, string.Empty);
-        Player.Mine.SetFagValue((int)FlagBit.NoticeTip.Type, (int)FlagBit.NoticeTip.Index, false);
+        Player.Mine.SetFlagValue((int)FlagBit.NoticeTip.Type, (int)FlagBit.NoticeTip.Index, false);
         ShowNoticeTip(false);
     }
     private void OnFriend(EventContext context)
     {
-        Player.Mine.SetFagValue((int)FlagBit.PriChatMessage.Type, (int)FlagBit.PriChatMessage.Index, false);
-        Player.Mine.SetFagValue((int)FlagBit.QueChatMessage.Type, (int)FlagBit.QueChatMessage.Index, false);
+        Player.Mine.SetFlagValue((int)FlagBit.PriChatMessage.Type, (int)FlagBit.PriChatMessage.Index, false);
+        Player.Mine.SetFlagValue((int)FlagBit.QueChatMessage.Type, (int)FlagBit.QueChatMessage.Index, false);
         ShowChatTip(false);
-        GComponent add = UIPackage.CreateObject(Const.MainPackageName, "FRIENDS").asCom;
-        FriendUIController controller = add.displayObject.gameObject.AddComponent<FriendUIController>();
-        controller.UI = add;
+        GComponent friendUI = UIPackage.CreateObject(Const.MainPackageName, "FRIENDS").asCom;
+        FriendUIController controller = friendUI.displayObject.gameObject.AddComponent<FriendUIController>();
+        controller.UI = friendUI;
 
-        Tools.SetComponentFullScreen(add);
-        GRoot.inst.AddChild(add);
+        Tools.SetComponentFullScreen(friendUI);
+        GRoot.inst.AddChild(friendUI);
     }
 
     private void OnShop(EventContext context)
@@ -415,14 +415,14 @@ public class MainUIController :MonoBehaviour
 
         GRoot.inst.AddChild(helpUI);
 
-        GList _list = helpUI.GetChild("n20").asList;
+        GList list = helpUI.GetChild("n20").asList;
 
         helpUI.GetChild("n30").onClick.Add(()=> {
             helpUI.Dispose();
         });
 
-        _list.scrollPane.onScrollEnd.Add(() => {
-            helpUI.GetController("c1").SetSelectedIndex(_list.scrollPane.currentPageX);
+        list.scrollPane.onScrollEnd.Add(() => {
+            helpUI.GetController("c1").SetSelectedIndex(list.scrollPane.currentPageX);
         });
     }
 

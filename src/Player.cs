@@ -64,8 +64,8 @@ public class Player : Entity
             Mine = this;
             // Sends the first ping at once; OnPong turns the reply into Rtt.
             Ping();
-            FriendEventHelper middleware = new FriendEventHelper();
-            middleware.RegisterEvents();
+            FriendEventHelper friendEventHelper = new FriendEventHelper();
+            friendEventHelper.RegisterEvents();
             Cache.Instance.KBEClient.NetState = NetState.PlayerIsOk;
             Event.registerOut(Event_LeaveWorld, this, Event_LeaveWorld);
             Event.registerOut(Event_FightEnd, this, Event_FightEnd);
@@ -428,7 +428,7 @@ public class Player : Entity
     {
         if (entity.renderObj != null)
         {
-            (entity.renderObj as PlayerController).NetForecastInfo(new Vector2(x / (100f), y / (100f)), speed / 100f, angle);
+            (entity.renderObj as PlayerController).NetForecastInfo(new Vector2(x / 100f, y / 100f), speed / 100f, angle);
         }
     }
 
@@ -570,10 +570,10 @@ public class Player : Entity
                 break;
             // param1 is the bonus amount and param2 the entity id of the scoring player.
             case FightCmd.GetBonusScore:
-                Player score = KBEngineApp.app.entities.ContainsKey(param2) ? KBEngineApp.app.entities[param2] as Player : null;
-                if (score != null)
+                Player scorer = KBEngineApp.app.entities.ContainsKey(param2) ? KBEngineApp.app.entities[param2] as Player : null;
+                if (scorer != null)
                 {
-                    GameUIController.Instance.ShowScoreBonus(param1, score.Name);
+                    GameUIController.Instance.ShowScoreBonus(param1, scorer.Name);
                 }
                 break;
         }
@@ -724,12 +724,12 @@ public class Player : Entity
     /// flagPosition is 1-based: position 1 is bit 0. Example: setting position 3 on 0 gives 4. Any
     /// value other than 1 clears the bit.
     /// </summary>
-    public void SetFagValue(Int32 flagPosition, Int32 value, Boolean notifyServer = true)
+    public void SetFlagValue(Int32 flagPosition, Int32 value, Boolean notifyServer = true)
     {
         if (value == 1)
         {
             UInt64 gameValue = (UInt64)getDefinedProperty("switch");
-            gameValue = (gameValue | (UInt64)((UInt64)1 << flagPosition - 1));
+            gameValue = gameValue | ((UInt64)1 << flagPosition - 1);
             Flag = gameValue;
         }
         else
