@@ -18,12 +18,12 @@ public class AdUIController : MonoBehaviour
         }
     }
 
-    GComponent _btnExist;
+    GComponent _btnSkip;
 
     void Init()
     {
-        _btnExist = UI.GetChild("btn").asButton;
-        _btnExist.onClick.Add((context) =>
+        _btnSkip = UI.GetChild("btn").asButton;
+        _btnSkip.onClick.Add((context) =>
         {
             // Stops this click reaching the panel's own handler, which would open the ad page.
             context.StopPropagation();
@@ -44,7 +44,7 @@ public class AdUIController : MonoBehaviour
             // The count drops before display, so the button shows 4 down to 0, once a second; the
             // panel closes after five seconds.
             left--;
-            _btnExist.text = "跳过 " + left;
+            _btnSkip.text = "跳过 " + left;
             yield return new WaitForSeconds(1);
         }
         UI.Dispose();

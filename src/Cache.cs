@@ -44,7 +44,7 @@ public class Cache
     public float lastSearchFriendsTime = -1;
 
     bool _isShowBubble = false;
-    Friend _isProcessFriend = null;
+    Friend _processingFriend = null;
     List<Friend> _bubbleList = new List<Friend>();
     List<string> _zoumadengS = new List<string>();
     List<ShareReward> _shareRewards = new List<ShareReward>();
@@ -62,7 +62,7 @@ public class Cache
             {
                 // Invites are deduplicated by No, against both the bubble on screen and the queued
                 // ones. Chat entries are never deduplicated.
-                if (_isProcessFriend != null && _isProcessFriend.No == friend.No)
+                if (_processingFriend != null && _processingFriend.No == friend.No)
                 {
                     return;
                 }
@@ -93,14 +93,14 @@ public class Cache
         if (Player.Mine.IsFighting)
         {
             _isShowBubble = false;
-            _isProcessFriend = null;
+            _processingFriend = null;
             return;
         }
 
         if (_bubbleList.Count == 0)
         {
             _isShowBubble = false;
-            _isProcessFriend = null;
+            _processingFriend = null;
             return;
         }
 
@@ -112,7 +112,7 @@ public class Cache
             if (_bubbleList.Count > 0)
             {
                 friend = _bubbleList[0];
-                _isProcessFriend = friend;
+                _processingFriend = friend;
                 _bubbleList.RemoveAt(0);
                 if (friend.IsInvite)
                 {

@@ -187,8 +187,8 @@ public class FriendEventHelper
         }
         else
         {
-            TeamUIController tmp = oldTeamGObject.displayObject.gameObject.GetComponent<TeamUIController>();
-            tmp.OnTeamMemberChange(teamInfos);
+            TeamUIController teamUIController = oldTeamGObject.displayObject.gameObject.GetComponent<TeamUIController>();
+            teamUIController.OnTeamMemberChange(teamInfos);
         }
     }
 }

@@ -127,13 +127,13 @@ public class FriendUIController : MonoBehaviour
     void TouchOnFriend(GComponent clickedItem, Friend friend)
     {
         GObject touch = GRoot.inst.touchTarget;
-        bool clickOnRemove = false;
+        bool clickOnFightButton = false;
         while (touch.parent != null)
         {
             if (touch.name == "button_fight")
             {
                 // 点击了对战按钮
-                clickOnRemove = true;
+                clickOnFightButton = true;
                 if (_isRemove)
                 {
                     // 删除好友操作
@@ -165,7 +165,7 @@ public class FriendUIController : MonoBehaviour
             }
         }
 
-        if (clickOnRemove == false)
+        if (clickOnFightButton == false)
         {
             if (friend.HaveNewMsg)
             {
@@ -209,7 +209,7 @@ public class FriendUIController : MonoBehaviour
 
         GTextField word_state = _chatUI.GetChild("word_state").asTextField;
         word_state.text = friend.Name;
-        word_state.enabled = friend.IsOnline ? true : false;
+        word_state.enabled = friend.IsOnline;
 
         _chatUI.data = friend;
         GRoot.inst.AddChild(_chatUI);
@@ -242,7 +242,7 @@ public class FriendUIController : MonoBehaviour
                 }
             });
 
-            gcom.GetChild("icon").enabled = _chatFriend.IsOnline ? true : false;
+            gcom.GetChild("icon").enabled = _chatFriend.IsOnline;
         }
         else
         {
@@ -322,10 +322,10 @@ public class FriendUIController : MonoBehaviour
     }
 
     // 处理好友邀请
-    public void ProcessFriendApply(Friend friend, bool v)
+    public void ProcessFriendApply(Friend friend, bool accept)
     {
-        Event.fireIn("ReqFriendAdd", friend.No, (byte)(v ? 1 : 2));
-        if (v)
+        Event.fireIn("ReqFriendAdd", friend.No, (byte)(accept ? 1 : 2));
+        if (accept)
         {
             friend.IsInvite = false;
         }

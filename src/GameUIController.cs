@@ -50,7 +50,7 @@ public class GameUIController : MonoBehaviour
 
     /// 世界地图宽度
     private float _worldMapWidth = 72;
-    private float _wordMapHeight = 54;
+    private float _worldMapHeight = 54;
     /// 小地图宽度
     private float _miniMapWidth = 300;
     private float _miniMapHeight = 216;
@@ -173,7 +173,7 @@ public class GameUIController : MonoBehaviour
         if (!controller.TransForm)
             return;
         float fx = controller.TransForm.position.x / (_worldMapWidth) + 0.5f;
-        float fy = 0.5f - controller.TransForm.position.y / (_wordMapHeight);
+        float fy = 0.5f - controller.TransForm.position.y / (_worldMapHeight);
         fx = Mathf.Clamp01(fx);
         fy = Mathf.Clamp01(fy);
         flag.xy = new Vector2(fx * _miniMapWidth, fy * _miniMapHeight);
@@ -275,7 +275,6 @@ public class GameUIController : MonoBehaviour
             }
             else
             {
-                time = 0;
                 _txtTimeLeft.text = "0";
             }
             yield return new WaitForSeconds(1);
@@ -554,13 +553,13 @@ public class GameUIController : MonoBehaviour
         Tools.SetComponentFullScreen(rankWindow);
         rankWindow.GetChild("rank_txt").text = rank.ToString();
         rankWindow.GetChild("length_txt").text = Player.Mine.Score.ToString();
-        float existTime = Time.realtimeSinceStartup + 0.5f;
+        float nextClickTime = Time.realtimeSinceStartup + 0.5f;
 
         rankWindow.onClick.Add(() =>
         {
-            if (Time.realtimeSinceStartup < existTime)
+            if (Time.realtimeSinceStartup < nextClickTime)
                 return;
-            existTime = Time.realtimeSinceStartup + 0.5f;
+            nextClickTime = Time.realtimeSinceStartup + 0.5f;
             rankWindow.Dispose();
             GComponent kingUI = UIPackage.CreateObject(Const.MainPackageName, "GameGreenking").asCom;
             Player mvp, greenKing;
@@ -603,7 +602,7 @@ public class GameUIController : MonoBehaviour
             }
             kingUI.onClick.Add(() =>
             {
-                if (Time.realtimeSinceStartup < existTime)
+                if (Time.realtimeSinceStartup < nextClickTime)
                     return;
                 kingUI.Dispose();
                 Instance.ShowFightEndRanks(mvp, greenKing);

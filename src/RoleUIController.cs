@@ -90,26 +90,26 @@ public class RoleUIController : MonoBehaviour
         });
 
         int roleID = config.Id;
-        bool isUsed = false;
+        bool isOwned = false;
         if (roleID <= 64)
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag1 & (1L << (roleID - 1))) != 0;
+            isOwned = ((long)Player.Mine.RoleGetFlag1 & (1L << (roleID - 1))) != 0;
         }
         else if (roleID <= 128)
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag2 & (1L << (roleID - 65))) != 0;
+            isOwned = ((long)Player.Mine.RoleGetFlag2 & (1L << (roleID - 65))) != 0;
         }
         else if (roleID <= 192)
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag3 & (1L << (roleID - 129))) != 0;
+            isOwned = ((long)Player.Mine.RoleGetFlag3 & (1L << (roleID - 129))) != 0;
         }
         else
         {
-            isUsed = ((long)Player.Mine.RoleGetFlag4 & (1L << (roleID - 193))) != 0;
+            isOwned = ((long)Player.Mine.RoleGetFlag4 & (1L << (roleID - 193))) != 0;
         }
 
 
-        if (isUsed)
+        if (isOwned)
         {//已经拥有此角色
             if (roleID == Player.Mine.RoleID)
             {//正在使用

@@ -9,7 +9,7 @@ using UnityEngine;
 public class TeamUIController : MonoBehaviour
 {
     public const string TeamUIName = "team";
-    public const string MathingUIName = "math";
+    public const string MatchingUIName = "math";
 
 
     FairyGUI.GComponent _player1;
@@ -59,7 +59,7 @@ public class TeamUIController : MonoBehaviour
             UI.GetChild("btnStart").visible = false;
         }
 
-        UI.GetChild("btnAA").onClick.Add(OnBtnAA);
+        UI.GetChild("btnAA").onClick.Add(OnBtnInvite);
 
         _player1 = UI.GetChild("player1").asCom;
         _player2 = UI.GetChild("player2").asCom;
@@ -112,7 +112,7 @@ public class TeamUIController : MonoBehaviour
         }, string.Empty);
     }
 
-    private void OnBtnAA(FairyGUI.EventContext context)
+    private void OnBtnInvite(FairyGUI.EventContext context)
     {
         if (_selectedItem == null)
         {
@@ -120,10 +120,10 @@ public class TeamUIController : MonoBehaviour
             return;
         }
         var otherID = (int)_selectedItem.data;
-        Inviate(otherID);
+        Invite(otherID);
     }
 
-    void Inviate(int id)
+    void Invite(int id)
     {
         // Only an immediate repeat of the same id is skipped. Inviting someone else in between
         // allows the first friend to be invited again.
@@ -139,7 +139,7 @@ public class TeamUIController : MonoBehaviour
     {
         Player.Mine.BeginFight(MainUIController.Instance.FightMode);
         var matchUI = FairyGUI.UIPackage.CreateObject(Const.MainPackageName, "Match").asCom;
-        matchUI.name = MathingUIName;
+        matchUI.name = MatchingUIName;
         matchUI.SetSize(UI.width, UI.height);
         matchUI.AddRelation(UI, FairyGUI.RelationType.Size);
         UI.AddChild(matchUI);
@@ -204,17 +204,17 @@ public class TeamUIController : MonoBehaviour
         UI.Dispose();
     }
 
-    public void OnLineInvitations(List<object> onlineFrindes)
+    public void OnLineInvitations(List<object> onlineFriends)
     {
         // The list stays fresh for 10 seconds. For example, a reply at 50 s keeps it valid until
         // 60 s.
         _lastSearchTime = Time.realtimeSinceStartup + 10;
-        _onlineFriends = onlineFrindes;
+        _onlineFriends = onlineFriends;
         var list = UI.GetChild("friendsList").asList;
         // Resetting to 0 first forces every visible item to re-render, even when the count is
         // unchanged.
         list.numItems = 0;
-        list.numItems = onlineFrindes.Count;
+        list.numItems = onlineFriends.Count;
     }
 
     public void OnTeamMemberChange(List<object> teamInfos)

@@ -69,11 +69,11 @@ public static class Tools
     {
         if (percentSeconds <= 0)
             return "00.00";
-        int microSeconds = percentSeconds % 100;
+        int hundredths = percentSeconds % 100;
         int seconds = percentSeconds / 100;
         string strSecond = seconds < 10 ? "0" + seconds.ToString() : seconds.ToString();
-        string strMicro = microSeconds < 10 ? "0" + microSeconds.ToString() : microSeconds.ToString();
-        return strSecond + "." + strMicro;
+        string strHundredths = hundredths < 10 ? "0" + hundredths.ToString() : hundredths.ToString();
+        return strSecond + "." + strHundredths;
     }
 
     // 从forCLick上面创建全屏遮罩，手指。同时遮罩全屏点击
